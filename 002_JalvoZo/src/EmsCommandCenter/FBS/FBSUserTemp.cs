@@ -1,0 +1,6 @@
+namespace EmsCommandCenter.FBS
+{
+    public class FbsUserTemp : JalvoZo.Models.FbsUser
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace EmsCommandLib.EMS.Request;
+
+public class CompanyRequest
+{
+    public int? CompanyID { get; set; }
+}

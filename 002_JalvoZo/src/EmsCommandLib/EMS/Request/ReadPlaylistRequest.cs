@@ -1,0 +1,7 @@
+namespace EmsCommandLib.EMS.Request;
+
+public class ReadPlaylistRequest
+{
+    public string PlaylistFile { get; set; }
+    public int DisplayGroupID { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace EmsCommandLib.EMS.Request;
+
+public class SelectCompanyRequest
+{
+    public int CompanyID { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace EmsCommandLib.EMS.Request;
+
+public class SelectRequest
+{
+    public int ID { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace EmsCommandLib.EMS.Request;
+
+public class TestRequest
+{
+    public string Challenge { get; set; }
+}

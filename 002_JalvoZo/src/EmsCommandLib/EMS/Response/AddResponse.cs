@@ -1,0 +1,6 @@
+namespace EmsCommandLib.EMS.Response;
+
+public class AddResponse
+{
+    public int ID { get; set; }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace JalvoZo.Models
+{
+    /// <summary>
+    /// One gaze sample recorded against a panel and the content shown at that moment.
+    /// </summary>
+    public class GazeDataPoint
+    {
+		public int ID { get; set; }
+		public DateTime Timestamp { get; set; }
+		public string Panel { get; set; }
+		public string ContentName { get; set; }
+		public float Vx { get; set; }
+		public float Vy { get; set; }
+		public float Vz { get; set; }
+    }
+}
