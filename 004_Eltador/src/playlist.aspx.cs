@@ -312,7 +312,7 @@ namespace Eltador
           throw new Exception("Filename " + newFilename + " already exists.");
 
         // create a new EMS file, and assign its author to the name of the logged in user
-        var emsDocument = EMSFormat.CreateNewEmsFile( Path.GetFileName(newFilename), Convert.ToString( Session["FullName"]) );
+        var emsDocument = EMSFormat.CreateNewEmsFile( Path.GetFileName(newFilename), Convert.ToString( Session["Me_Name"]) );
 
         // now save the new file
         emsDocument.WriteXml(path);

@@ -163,7 +163,7 @@ namespace Eltador {
                     DataRow[] rows =
                       (nPlayEventID != 0) ? dsDoc.Tables[0].Select("PlayEventID = " + nPlayEventID.ToString())
                                           : new DataRow[] { dsDoc.Tables[0].NewRow() };
-                    int key = 1;
+                    int key = (dsDoc.Tables[0].Rows.Count > 0) ? Convert.ToInt32(dsDoc.Tables[0].Compute("MAX(PlayEventID)", "")) + 1 : 1;
                     foreach (DataRow row in rows) {
                         row["Playlist"] = this.lblPlaylist.Text;
                         row["Enabled"] = this.chkOn.Checked;
