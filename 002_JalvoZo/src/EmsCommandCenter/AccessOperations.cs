@@ -90,7 +90,7 @@ namespace EmsCommandCenter
 
 				SetAccessGroup(await SelectRecord( SqlExtract.GetInt32(dr["AccessGroupID"])));
 
-				TELLERA.Operations.FileOperations.Login(userName, password);
+				EmsCommandCenter.EMS.Operations.FileOperations.Login(userName, password);
 				await FbsUserOperations.EditRecord(new FbsUserEx(dr) { LastLogin = DateTime.Now });
 				return true;
 			}

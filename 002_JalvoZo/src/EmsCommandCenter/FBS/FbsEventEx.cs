@@ -242,7 +242,7 @@ namespace EmsCommandCenter.FBS
         public virtual EmsScheduleBase Schedule { get; set; }
 
         [NotMapped]
-        public bool HasCustomization => MediaType != MediaTypes.None;
+        public bool HasCustomization => MediaType != MediaType.Disabled;
 
 
         /// <summary>
@@ -263,9 +263,9 @@ namespace EmsCommandCenter.FBS
                 // An end at D+1 00:00 stops the loop before D+1, so that day is not counted.
                 for (var date = BeginDate; date < EndTime; date = date.AddDays(1))
                 {
-                    // Every day but the last runs to closing time. The last day runs to the later
+                    // Every day but the last runs to closing time. The last day runs to the earlier
                     // of the end time and closing time.
-                    var endTime = date.AddDays(1) < EndTime ? options.OperatingEndTime : EndTimeOfDay > options.OperatingEndTime ? EndTimeOfDay : options.OperatingEndTime;
+                    var endTime = date.AddDays(1) < EndTime ? options.OperatingEndTime : EndTimeOfDay < options.OperatingEndTime ? EndTimeOfDay : options.OperatingEndTime;
                     var units = (int)(endTime - interval).TotalMinutes;
                     if(units > options.FullDayMinutes)
                     {
@@ -286,9 +286,9 @@ namespace EmsCommandCenter.FBS
             else
             {
                 var interval = BeginTimeOfDay > options.OperatingStartTime ? BeginTimeOfDay : options.OperatingStartTime;
-                // The end is the later of the booking end and closing time. Example: 09:00 to
-                // 12:00 with opening hours 08:00 to 18:00 counts 540 minutes.
-                var endTime = (EndTimeOfDay > options.OperatingEndTime ? EndTimeOfDay : options.OperatingEndTime);
+                // The end is the earlier of the booking end and closing time. Example: 09:00 to
+                // 12:00 with opening hours 08:00 to 18:00 counts 180 minutes.
+                var endTime = (EndTimeOfDay < options.OperatingEndTime ? EndTimeOfDay : options.OperatingEndTime);
                 var units = (int)(endTime - interval).TotalMinutes;
                 if(units > options.FullDayMinutes)
                 {
