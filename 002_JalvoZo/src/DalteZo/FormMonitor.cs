@@ -16,6 +16,8 @@ using System.Windows.Forms;
 using EmsCommandCenter;
 using EmsCommandLib.EMS.Response;
 using Renci.SshNet;
+using CommandCenter = EmsCommandCenter;
+using Utilities = EmsCommandCenter.EmsAppData;
 
 namespace DalteZo
 {
@@ -391,7 +393,7 @@ namespace DalteZo
                                     Logger.WriteLog("DEPLOY", "Completed");
 
 
-                                    string pathname = Path.Combine(Path.GetDirectoryName(Properties.Settings.Default.Executable), "Monitor\\DalteZo.exe");
+                                    string pathname = Path.Combine(Path.GetDirectoryName(Properties.Settings.Default.Executable), "Monitor", "DalteZo.exe");
                                     if (File.Exists(pathname))
                                     {
                                         Logger.WriteLog("DEPLOY", "Deploying Monitor");
@@ -894,8 +896,8 @@ namespace DalteZo
                             Logger.WriteLog("RESTART", "Player was not responding. Killing process & restarting.");
                             try
                             {
-                                KillAllProcessesSpawnedBy(App.Id);
                                 App.Kill();
+                                KillAllProcessesSpawnedBy(App.Id);
                             }
                             catch (Exception ex)
                             {
@@ -991,8 +993,8 @@ namespace DalteZo
                 try
                 {
                     App.CloseMainWindow();
-                    KillAllProcessesSpawnedBy(App.Id);
                     App.Kill();
+                    KillAllProcessesSpawnedBy(App.Id);
                 }
                 catch (Exception e1)
                 {

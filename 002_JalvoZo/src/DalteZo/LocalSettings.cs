@@ -1,4 +1,5 @@
 using System;
+using EmsCommandCenter;
 using System.IO;
 using System.Xml.Serialization;
 using System.ComponentModel;

@@ -1,4 +1,5 @@
 using System;
+using EmsCommandCenter;
 using System.Net;
 using System.IO;
 using System.Text;
