@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading.Tasks;
 using System.Drawing.Imaging;
-using SnapShot = EMSScreen.Screenshot;
 using JalvoZo.Models;
 using Newtonsoft.Json;
 

@@ -1903,7 +1903,7 @@ namespace EMSScreen
                 if (d.TimeOfDay >= pl.StartTime.TimeOfDay &&
                     d.TimeOfDay <= pl.StopTime.TimeOfDay)
                 {
-                    if (sRet.PlayEventID != 0 || sRet.Priority < pl.Priority)
+                    if (sRet.PlayEventID == 0 || sRet.Priority < pl.Priority)
                     {
                         sRet = pl;     // Found play from desired list and has higher or double priority of last one found                
                     }

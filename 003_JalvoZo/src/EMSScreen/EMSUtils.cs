@@ -10,7 +10,7 @@ namespace EMSScreen
         public static void ListFiles(EMSServiceProvider svc, TcpLib.ConnectionState state, string root, bool checksum)
         {
             string path = Path.GetFullPath(root);
-            while (path.EndsWith("\\"))
+            while (path.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 path = path.Substring(0, path.Length - 1);
                 if (Directory.Exists(path))
                     ListFiles(svc, state, path, Path.GetDirectoryName(path), checksum);

@@ -3,20 +3,6 @@ using System;
 namespace EMSScreen
 {
     /// <summary>
-    /// The duration a tone will play.
-    /// </summary>
-    public enum Duration
-    {
-        /// <summary>
-        /// Values are milliseconds, passed directly as the beep length.
-        /// </summary>
-        Whole = 4000,
-        Half = 2000,
-        Quarter = 1000,
-        Eighth = 500
-    }
-
-    /// <summary>
     /// A frequency of a tone.
     /// </summary>
     public enum Tone
@@ -26,6 +12,9 @@ namespace EMSScreen
         /// outside.
         /// </summary>
         REST = 0,
+        A = 440,
+        C = 523,
+        E = 659,
         A4 = 440,
         B4 = 494,
         C5 = 523,

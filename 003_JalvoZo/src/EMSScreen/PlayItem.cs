@@ -79,8 +79,8 @@ namespace EMSScreen
         private VlcViewer VlcPlayer;
         private Vlc.DotNet.Forms.VlcControl VlcControl;
         private ThreadForm ThreadTape;
-        private Marquee MarqueeTape;
-        private TickerControl ControlTape;
+        private TickerMarquee MarqueeTape;
+        private TickerPanel ControlTape;
         private EMSScreen Screen;
         private MediaPlayerClassicWrapper MediaPlayerClassic;
         private DirectX.Capture.Capture DirectCapture;
@@ -151,7 +151,7 @@ namespace EMSScreen
             if (ThreadTape != null)
                 ThreadTape.WindowState = FormWindowState.Minimized;
             if (MarqueeTape != null)
-                MarqueeTape.WindowState = System.Windows.WindowState.Minimized;
+                MarqueeTape.Minimize();
             if (Screen != null)
                 Screen.WindowState = FormWindowState.Minimized;
         }
@@ -165,7 +165,7 @@ namespace EMSScreen
             if (ThreadTape != null)
                 ThreadTape.WindowState = FormWindowState.Normal;
             if (MarqueeTape != null)
-                MarqueeTape.WindowState = System.Windows.WindowState.Normal;
+                MarqueeTape.Restore();
             if (Screen != null)
                 Screen.WindowState = FormWindowState.Normal;
         }
@@ -310,7 +310,7 @@ namespace EMSScreen
 
             if (MarqueeTape != null)
             {
-                MarqueeTape.Visibility = System.Windows.Visibility.Visible;
+                MarqueeTape.Show();
                 Parent.Visible = false;
             }
 
@@ -357,7 +357,9 @@ namespace EMSScreen
 
         private async void WaitForCapture(Process process, bool preloading)
         {
-            if (ProcessCleanupRequired)
+            // The plug-in window is captured into the frame through user32 (Windows); elsewhere
+            // no window handle shows up and the plug-in places itself (ZipExe.SetForm).
+            if (ProcessCleanupRequired && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 if (!Process.StartInfo.RedirectStandardOutput) process.WaitForInputIdle();
                 while (process.MainWindowHandle == IntPtr.Zero)
@@ -366,8 +368,8 @@ namespace EMSScreen
                 }
 
                 CaptureObtained(process, preloading);
-                PluginState = ProcessState.Started;
             }
+            PluginState = ProcessState.Started;
             if (Parent.InvokeRequired)
                 Parent.Invoke(new ActiveHandler(Parent.ParentForm.Activate));
             else
@@ -461,7 +463,7 @@ namespace EMSScreen
             if (MarqueeTape != null)
             {
                 Parent.Visible = true;
-                MarqueeTape.Visibility = System.Windows.Visibility.Collapsed;
+                MarqueeTape.Collapse();
             }
 
             if (VlcControl != null)
@@ -1009,21 +1011,7 @@ namespace EMSScreen
                             switch (Path.GetExtension(FileName).ToLower())
                             {
                                 case ".ticker":
-                                    MarqueeTape = new Marquee();
-                                    ElementHost.EnableModelessKeyboardInterop(MarqueeTape);
-                                    MarqueeTape.Width = Parent.Width;
-                                    MarqueeTape.Height = Parent.Height;
-                                    var pt2 = Parent.PointToScreen(new Point(0, 0));
-                                    MarqueeTape.Left = pt2.X;
-                                    MarqueeTape.Top = pt2.Y;
-                                    MarqueeTape.PlaylistWidth = parent.PlaylistWidth;
-                                    MarqueeTape.PlaylistHeight = parent.PlaylistHeight;
-
-                                    MarqueeTape.LoadConfiguration(config, MediaRootFolder ?? EMSConsts.GetMediaPath());
-                                    MarqueeTape.Topmost = true;
-                                    MarqueeTape.Show();
-                                    MarqueeTape.Activate();
-                                    MarqueeTape.Visibility = System.Windows.Visibility.Collapsed;
+                                    MarqueeTape = new TickerMarquee(parent, config, MediaRootFolder ?? EMSConsts.GetMediaPath());
                                     break;
 
                                 case ".ticker3":
@@ -1121,7 +1109,7 @@ namespace EMSScreen
 
                     case ".jpgx":
                     case ".pngx":
-                        var sourceFile = FileName.Remove(FileName.Length - 4) + "png";
+                        var sourceFile = FileName.Remove(FileName.Length - 1);
                         Picture = new PictureBox();
                         Picture.Dock = DockStyle.Fill;
                         switch(PlayingItemWhenDuplicate?.Scale ?? this.Scale)
@@ -1561,7 +1549,7 @@ namespace EMSScreen
                                         audioDevice = null;
                                     }
                                     
-                                    DirectCapture = new Capture(videoDevice, audioDevice);
+                                    DirectCapture = new DirectX.Capture.Capture(videoDevice, audioDevice);
                                     if (DirectCapture.PreviewWindow == null)
                                     {
                                         DirectCapture.PreviewWindow = VideoPanel;

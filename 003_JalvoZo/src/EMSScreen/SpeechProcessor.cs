@@ -21,10 +21,14 @@ namespace EMSScreen
     class SpeechProcessor
     {
         #region FIELDS
-        private SpeechRecognitionEngine sr;
-        private SpeechSynthesizer ss;
-        private Grammar ListeningGrammar;
-        private Grammar ActiveGrammar;
+        // The System.Speech objects are kept as object, so this class loads where System.Speech is
+        // missing (Mono) and the service that names it runs; only a screen with voice enabled
+        // reaches them.
+        private object _sr, _ss, _ListeningGrammar, _ActiveGrammar;
+        private SpeechRecognitionEngine sr { get { return (SpeechRecognitionEngine)_sr; } set { _sr = value; } }
+        private SpeechSynthesizer ss { get { return (SpeechSynthesizer)_ss; } set { _ss = value; } }
+        private Grammar ListeningGrammar { get { return (Grammar)_ListeningGrammar; } set { _ListeningGrammar = value; } }
+        private Grammar ActiveGrammar { get { return (Grammar)_ActiveGrammar; } set { _ActiveGrammar = value; } }
 
         private CultureInfo ci = new CultureInfo("en-us");
         private Random r = new Random();
@@ -308,7 +312,7 @@ namespace EMSScreen
                                 .Split(';')
                                 .Where(x => !string.IsNullOrEmpty(x.Trim()))
                                 .ToArray(),
-                            PlayItemID = item.PlayItemID,
+                            PlayItemID = item.ID,
                             FrameID = item.FrameID
                         })
                         .Where(item => item.Names.Length > 0);
@@ -342,7 +346,7 @@ namespace EMSScreen
 
                         allChoices.Add(mediaGB);
                         hasGrammar = true;
-                        Speech.PlayItems = playItems.ToDictionary(x => x.PlayItemID);
+                        Speech.PlayItems = playItems.ToDictionary(x => x.ID);
                     }
                 }
                 #endregion
@@ -491,9 +495,8 @@ namespace EMSScreen
                             if (mediaid != null && Speech.PlayItems.ContainsKey(mediaid.Value))
                             {
                                 var playItem = Speech.PlayItems[mediaid.Value];
-                                // Waits up to half a second for the preload. After that, the frame
-                                // plays the item whether or not the preload has finished.
-                                playItem.Preload(false).Wait(500);
+                                // The item is preloaded before its frame plays it.
+                                playItem.Preload(false);
                                 if (Speech.Frames.ContainsKey(playItem.FrameID))
                                 {
                                     await Speech.Frames[playItem.FrameID].PlayMedia(playItem);
