@@ -44,8 +44,8 @@ namespace Player.Tests
         {
             var pl = new PlaylistBase<FrameBase<PlayItemBase>, PlayItemBase>();
             pl.FileName = name;
-            pl.Width = 320;
-            pl.Height = 240;
+            pl.Width = 1280;
+            pl.Height = 720;
             foreach (var f in frames)
             {
                 var frame = new FrameBase<PlayItemBase> { Name = "F" + pl.Frames.Count, X = f.X, Y = f.Y, Width = f.Width, Height = f.Height, Shuffle = f.Shuffle, Opacity = 100 };

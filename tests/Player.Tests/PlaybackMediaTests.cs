@@ -58,7 +58,7 @@ namespace Player.Tests
         }
 
         [Fact]
-        public void PluginArchive_RunsWithTheFrameArea_StoppedAfterItsTurn()
+        public void PluginArchive_RunsWithTheFrameAreaAndPlaylistSize_StoppedAfterItsTurn()
         {
             using (var root = Start(17058, Of(2, "clock.epc", "a.png")))
             {
@@ -76,6 +76,7 @@ namespace Player.Tests
                 Assert.Contains("-width=160", lines[1]);
                 Assert.Contains("-height=120", lines[1]);
                 Assert.Contains("-duration=2", lines[1]);
+                Assert.Contains("-scale=1280,720", lines[1]);
 
                 Assert.True(PlayerRoot.WaitFor(() => Played(root).Contains("a.png")), root.Log());
                 Assert.True(PlayerRoot.WaitFor(() => { try { return Process.GetProcessById(int.Parse(lines[0])).HasExited; } catch (ArgumentException) { return true; } }, 5000));

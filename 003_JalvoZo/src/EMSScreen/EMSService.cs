@@ -1966,6 +1966,8 @@ namespace EMSScreen
                         frm.Shuffle,
                         frm.Opacity / 100.0);
                     newPlayerFrame.PlaylistName = playlist;
+                    newPlayerFrame.PlaylistWidth = screen.Width;
+                    newPlayerFrame.PlaylistHeight = screen.Height;
 
                     Tracking.WriteLog($"FRAME/{newPlayerFrame.FrameID}/{playlist}", $"{frm.X}|{frm.Y}|{frm.Width}|{frm.Height}|{frm.Name}");                    
 
