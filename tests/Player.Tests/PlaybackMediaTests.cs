@@ -105,6 +105,19 @@ namespace Player.Tests
         }
 
         [Fact]
+        public void PluginScript_SettingsInItsIni_RunsItsScriptAndShows()
+        {
+            using (var root = Start(17062, Of(60, "news.html.plugin")))
+            {
+                root.WriteFile("Plugin/news.html.plugin", "<html><body>news</body></html>");
+                root.WriteFile("Plugin/news.html.plugin.ini", "ScriptName=news.exe\n");
+                Program(root.PathOf("Plugin/news.exe"), "File.WriteAllText(\"ran.txt\", a[0]);");
+                root.Start();
+                Assert.True(PlayerRoot.WaitFor(() => File.ReadAllText(root.PathOf("Plugin/ran.txt")) == "TestScreen" && Played(root).Contains("news.html.plugin")), root.Log());
+            }
+        }
+
+        [Fact]
         public void Executable_Ex2_RunsInItsFolder()
         {
             using (var root = Start(17060, Of(60, "tool.ex2")))

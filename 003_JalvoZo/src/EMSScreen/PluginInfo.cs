@@ -35,7 +35,7 @@ namespace EMSScreen
                 else if (key.Equals("OutputFile", StringComparison.OrdinalIgnoreCase))
                     OutputFile = value;
             }
-            return true;
+            return !string.IsNullOrEmpty(ScriptName);
         }
     }
 
