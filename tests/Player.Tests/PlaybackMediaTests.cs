@@ -58,9 +58,9 @@ namespace Player.Tests
         }
 
         [Fact]
-        public void PluginArchive_RunsWithTheFrameAreaAndPlaylistSize_StoppedAfterItsTurn()
+        public void PluginArchive_RunsWithTheFrameAreaAndPlaylistSize_AtItsTurn_StoppedAfterIt()
         {
-            using (var root = Start(17058, Of(2, "clock.epc", "a.png")))
+            using (var root = Start(17058, Of(6, "a.png", "clock.epc")))
             {
                 Picture(root, "Media/a.png", Color.Red);
                 string exe = root.PathOf("plugin.exe");
@@ -71,14 +71,16 @@ namespace Player.Tests
                 root.Start();
 
                 string log = root.PathOf("Player/log/clock.epc.log");
-                Assert.True(PlayerRoot.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("-duration")), root.Log());
+                Assert.True(PlayerRoot.WaitFor(() => File.ReadAllText(log).Contains("-duration") && Played(root).Contains("clock.epc"), 20000), root.Log());
                 string[] lines = File.ReadAllText(log).Split('\n');
                 Assert.Contains("-width=160", lines[1]);
                 Assert.Contains("-height=120", lines[1]);
-                Assert.Contains("-duration=2", lines[1]);
+                Assert.Contains("-duration=6", lines[1]);
                 Assert.Contains("-scale=1280,720", lines[1]);
+                // started at its turn, not when preloaded 5 s before it
+                Assert.True(File.GetLastWriteTime(log) >= Track(root).First(x => x.Item2.StartsWith("PLAY/") && x.Item3 == "clock.epc").Item1, root.Log());
 
-                Assert.True(PlayerRoot.WaitFor(() => Played(root).Contains("a.png")), root.Log());
+                Assert.True(PlayerRoot.WaitFor(() => Played(root).Count(x => x == "a.png") >= 2, 20000), root.Log());
                 Assert.True(PlayerRoot.WaitFor(() => { try { return Process.GetProcessById(int.Parse(lines[0])).HasExited; } catch (ArgumentException) { return true; } }, 5000));
             }
         }

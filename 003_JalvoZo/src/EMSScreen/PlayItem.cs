@@ -359,7 +359,9 @@ namespace EMSScreen
         {
             // The plug-in window is captured into the frame through user32 (Windows); elsewhere
             // no window handle shows up and the plug-in places itself (ZipExe.SetForm).
-            if (ProcessCleanupRequired && Environment.OSVersion.Platform == PlatformID.Win32NT)
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                PluginState = ProcessState.Started;
+            else if (ProcessCleanupRequired)
             {
                 if (!Process.StartInfo.RedirectStandardOutput) process.WaitForInputIdle();
                 while (process.MainWindowHandle == IntPtr.Zero)
@@ -368,8 +370,8 @@ namespace EMSScreen
                 }
 
                 CaptureObtained(process, preloading);
+                PluginState = ProcessState.Started;
             }
-            PluginState = ProcessState.Started;
             if (Parent.InvokeRequired)
                 Parent.Invoke(new ActiveHandler(Parent.ParentForm.Activate));
             else
@@ -1794,7 +1796,8 @@ namespace EMSScreen
                 case ".epdir":
                 case ".epqx":
                 case ".epgrid":
-                    if (LoadedPlugins.Count <= PRELOAD_PLUGIN_LIMIT && !LoadedPlugins.Contains(this))
+                    // only the capture (Windows) hides a preloaded plug-in: elsewhere it starts at its turn (Play)
+                    if (LoadedPlugins.Count <= PRELOAD_PLUGIN_LIMIT && !LoadedPlugins.Contains(this) && Environment.OSVersion.Platform == PlatformID.Win32NT)
                     {
                         while (PluginState == ProcessState.Stopping)
                             Thread.Sleep(10);
