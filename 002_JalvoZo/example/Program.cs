@@ -42,7 +42,7 @@ namespace EmsCommandExample
             try
             {
                 Console.WriteLine("Player answered: {0}", (await PublishOperations.SendMsgToScr(display, "PING", true)).Trim());
-                await PublishOperations.SendCmdToScr(display, "REFRESH_PLAYLIST");
+                await PublishOperations.SendCmdToScr(display, "REFRESH_PLAYLISTS");
             }
             catch (Exception ex)
             {

@@ -22,8 +22,8 @@ namespace CommandCenter.Tests
             {
                 using (var peer = new PlayerPeer(17301, msg => new[] { "Starting refresh..." }))
                 {
-                    await PublishOperations.SendCmdToScr(Display(17301), "REFRESH_PLAYLIST");
-                    Assert.Equal("TO:EMSSCREEN;SCRNAME:LOBBY;CMD:REFRESH_PLAYLIST", await peer.Received);
+                    await PublishOperations.SendCmdToScr(Display(17301), "REFRESH_PLAYLISTS");
+                    Assert.Equal("TO:EMSSCREEN;SCRNAME:LOBBY;CMD:REFRESH_PLAYLISTS", await peer.Received);
                 }
                 using (var peer = new PlayerPeer(17302, msg => new[] { "PONG" }))
                 {
