@@ -648,7 +648,7 @@ namespace EmsCommandCenter {
             }
 
             AuditTrail.WriteLog("PUBLISH", "----");
-            AuditTrail.WriteLog("PUBLISH", "Publish Command", display.DisplayName);
+            AuditTrail.WriteLog("PUBLISH", "Publish Command: {0}", display.DisplayName);
 
             return responseData;
         }
