@@ -12,21 +12,14 @@ namespace TcpLib
     public class ConnectionState
     {
         internal Socket _conn;
-        internal TcpServer _server;
         internal TcpServiceProvider _provider;
         private readonly object _writeLock = new object();
         private volatile bool _ended;
 
-        internal ConnectionState(Socket conn, TcpServer server, TcpServiceProvider provider)
+        internal ConnectionState(Socket conn, TcpServiceProvider provider)
         {
             _conn = conn;
-            _server = server;
             _provider = provider;
-        }
-
-        public EndPoint RemoteEndPoint
-        {
-            get { try { return _conn.RemoteEndPoint; } catch { return null; } }
         }
 
         /// <summary>
@@ -40,11 +33,6 @@ namespace TcpLib
                 try { return _conn.Available; }
                 catch { return 0; }
             }
-        }
-
-        public bool Connected
-        {
-            get { return !_ended; }
         }
 
         public int Read(byte[] buffer, int offset, int count)
@@ -112,11 +100,6 @@ namespace TcpLib
             _port = port;
         }
 
-        public int Port
-        {
-            get { return _port; }
-        }
-
         /// <summary>
         /// Starts listening; false when the port cannot be taken.
         /// </summary>
@@ -165,7 +148,7 @@ namespace TcpLib
                     break;
                 }
 
-                ConnectionState state = new ConnectionState(conn, this, (TcpServiceProvider)_provider.Clone());
+                ConnectionState state = new ConnectionState(conn, (TcpServiceProvider)_provider.Clone());
                 Thread t = new Thread(() => Serve(state));
                 t.IsBackground = true;
                 t.Start();
