@@ -11,12 +11,7 @@ namespace CefSharp
 {
     public enum LogSeverity
     {
-        Default = 0,
-        Verbose = 1,
-        Info = 2,
-        Warning = 3,
-        Error = 4,
-        Disable = 99
+        Verbose = 1
     }
 
     public class CefSettingsBase
@@ -61,7 +56,6 @@ namespace CefSharp
     {
         public bool Success { get; set; }
         public string Message { get; set; }
-        public object Result { get; set; }
     }
 
     public interface IFrame
@@ -91,9 +85,8 @@ namespace CefSharp
 
     public class FrameLoadEndEventArgs : EventArgs
     {
-        public FrameLoadEndEventArgs(IFrame frame) { Frame = frame; Url = frame.Url; }
+        public FrameLoadEndEventArgs(IFrame frame) { Frame = frame; }
         public IFrame Frame { get; }
-        public string Url { get; }
     }
 }
 
@@ -130,7 +123,6 @@ namespace CefSharp.WinForms
     public class ChromiumWebBrowser : Control, IBrowser, IFrame, IBrowserHost
     {
         public string Address { get; }
-        public bool AudioMuted { get; private set; }
         public JavascriptObjectRepository JavascriptObjectRepository { get; } = new JavascriptObjectRepository();
 
         public event EventHandler<FrameLoadStartEventArgs> FrameLoadStart;
@@ -201,7 +193,6 @@ namespace CefSharp.WinForms
 
         void IBrowserHost.SetAudioMuted(bool mute)
         {
-            AudioMuted = mute;
         }
 
         protected override void OnPaint(PaintEventArgs e)

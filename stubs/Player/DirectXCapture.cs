@@ -23,16 +23,12 @@ namespace DirectX.Capture
 
     public class Capture : IDisposable
     {
-        public Filter VideoDevice { get; }
-        public Filter AudioDevice { get; }
         public Control PreviewWindow { get; set; }
 
         public Capture(Filter videoDevice, Filter audioDevice)
         {
             if (videoDevice == null)
                 throw new ArgumentException("The videoDevice parameter must be set to a valid Filter.");
-            VideoDevice = videoDevice;
-            AudioDevice = audioDevice;
         }
 
         public void Dispose()

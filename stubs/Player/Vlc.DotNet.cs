@@ -1,8 +1,7 @@
 // Stand-in for Vlc.DotNet 1.x (the VLC player control), which needs libvlc's Windows build. The
-// control keeps the media and options it is given and shows the media location; no stream is
+// control keeps the media it is given and shows the media location; no stream is
 // opened.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -10,11 +9,8 @@ namespace Vlc.DotNet.Core.Medias
 {
     public class MediaBase
     {
-        public List<string> Options { get; } = new List<string>();
-
         public void AddOption(string option)
         {
-            Options.Add(option);
         }
     }
 

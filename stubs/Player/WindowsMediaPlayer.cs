@@ -1,5 +1,5 @@
 // Stand-in for the Windows Media Player ActiveX control (AxWMPLib/WMPLib), which exists only on
-// Windows. It keeps the URL, the play state and the settings it is given, reports the state changes
+// Windows. It keeps the URL and the mute setting it is given, reports the state changes
 // a player reports (Playing, Paused, Stopped; a media error for a missing file) and shows the file
 // name it "plays"; no video is decoded.
 using System;
@@ -90,12 +90,9 @@ namespace AxWMPLib
     public class WMPSettings
     {
         public bool mute { get; set; }
-        public bool loop { get; private set; }
 
         public void setMode(string mode, bool value)
         {
-            if (string.Equals(mode, "loop", StringComparison.OrdinalIgnoreCase))
-                loop = value;
         }
     }
 
@@ -136,7 +133,6 @@ namespace AxWMPLib
         public WMPSettings settings { get; } = new WMPSettings();
         public WMPPlaylist currentPlaylist { get; } = new WMPPlaylist();
         public WMPMedia currentMedia { get; private set; }
-        public WMPLib.WMPPlayState playState { get; private set; }
         public string uiMode { get; set; }
         public bool stretchToFit { get; set; }
 
@@ -164,7 +160,6 @@ namespace AxWMPLib
 
         internal void SetState(WMPLib.WMPPlayState state)
         {
-            playState = state;
             Invalidate();
             Raise(() => PlayStateChange?.Invoke(this, new _WMPOCXEvents_PlayStateChangeEvent((int)state)));
         }
