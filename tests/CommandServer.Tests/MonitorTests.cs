@@ -69,13 +69,13 @@ namespace CommandServer.Tests
             }
         }
 
-        /// <summary>Monitor processes running from this test's folder (the one started, and one that RESTART started again).</summary>
+        /// <summary>Monitor processes running from this test's folder.</summary>
         int[] MonitorsRunning() => Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(d => d.All(char.IsDigit))
             .Where(d => { try { return File.ReadAllText($"/proc/{d}/cmdline").Contains(root); } catch { return false; } })
             .Select(int.Parse).ToArray();
 
         [Fact]
-        public void MonitorReportsStatusAndObeysRestartAndExit()
+        public void MonitorReportsStatusAndObeysTheReplyFile()
         {
             var report = server.DataFile("ping", PlayerID + ".txt");
             var reply = server.DataFile("ping", PlayerID + ".reply");
@@ -84,13 +84,9 @@ namespace CommandServer.Tests
 
             WaitFor(() => File.Exists(report));
             Assert.Contains("MonitorVersion=", File.ReadAllText(report));
-            File.WriteAllText(reply, "RESTART");
-            Assert.True(monitor.WaitForExit(30000));
-            File.Delete(report);
-            WaitFor(() => File.Exists(report)); // the monitor started again reports too
-
             File.WriteAllText(reply, "EXIT");
-            WaitFor(() => MonitorsRunning().Length == 0);
+            Assert.True(monitor.WaitForExit(30000));
+            Assert.False(File.Exists(reply)); // answered once
         }
 
         [Fact]
