@@ -4,8 +4,8 @@ using JalvoZo.Models;
 namespace EmsCommandCenter
 {
     /// <summary>
-    /// Database value conversions under the names the command-center code calls them by (as
-    /// DbConvert.X(value) and as value.X()); SqlExtract does the converting.
+    /// Database value conversions, called as DbConvert.X(value) or value.X(); SqlExtract does the
+    /// converting.
     /// </summary>
     public static class DbConvert
     {

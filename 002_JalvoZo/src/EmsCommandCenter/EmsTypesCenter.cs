@@ -1,7 +1,7 @@
 namespace EmsCommandCenter
 {
     /// <summary>
-    /// Command waiting for a display's monitor; the code names no value but the default.
+    /// Command waiting for a display's monitor.
     /// </summary>
     public enum MonitorCommand
     {

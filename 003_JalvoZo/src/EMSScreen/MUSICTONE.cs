@@ -65,7 +65,7 @@ namespace EMSScreen
 
         public override string ToString()
         {
-            // The duration is shown in tenths of a second, e.g. A4 with Quarter gives "A410".
+            // The duration is shown in tenths of a second, e.g. B4 with QUARTER gives "B44".
             return this.Tone.ToString() + ((int)this.Duration / 100).ToString();
         }
     }

@@ -21,9 +21,8 @@ namespace EMSScreen
     class SpeechProcessor
     {
         #region FIELDS
-        // The System.Speech objects are kept as object, so this class loads where System.Speech is
-        // missing (Mono) and the service that names it runs; only a screen with voice enabled
-        // reaches them.
+        // The System.Speech objects are kept as object, so the class loads without System.Speech;
+        // only the members that use them need it.
         private object _sr, _ss, _ListeningGrammar, _ActiveGrammar;
         private SpeechRecognitionEngine sr { get { return (SpeechRecognitionEngine)_sr; } set { _sr = value; } }
         private SpeechSynthesizer ss { get { return (SpeechSynthesizer)_ss; } set { _ss = value; } }

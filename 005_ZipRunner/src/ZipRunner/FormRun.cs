@@ -26,7 +26,6 @@ namespace ZipRunner
             string[] args = Environment.GetCommandLineArgs();
             try
             {
-                // The plug-in's own ZipExe packs it, so -create= is not parsed here.
                 string create = args.FirstOrDefault(a => a.StartsWith("-create="));
                 if (create != null)
                 {
