@@ -32,8 +32,9 @@ namespace Webcon.Tests
 			Root = Path.Combine(Path.GetTempPath(), "webcon-" + Guid.NewGuid().ToString("N"));
 			CopyDir(Path.Combine(repo, "run", "Webcon"), Path.Combine(Root, "Webcon"));
 			CopyDir(Path.Combine(repo, "004_Eltador", "run", "DB"), Path.Combine(Root, "DB"));
-			foreach (string d in new[] { "Media", "Playlist", "Plugin", "Player" })
-				Directory.CreateDirectory(Path.Combine(Root, d));
+			foreach (string d in new[] { "Media", "Playlist", "Plugin" })
+				CopyDir(Path.Combine(repo, "run", d), Path.Combine(Root, d));
+			Directory.CreateDirectory(Path.Combine(Root, "Player"));
 			File.WriteAllText(Path.Combine(Root, "Player", "ems_screen.xml"),
 				"<EMSScreen><ScreenDescriptor><ScrName>Screen1</ScrName><WinScrIndex>0</WinScrIndex><Left>0</Left><Top>0</Top>" +
 				"<Width>1024</Width><Height>768</Height><BackColorR>0</BackColorR><BackColorG>0</BackColorG><BackColorB>0</BackColorB>" +
