@@ -392,8 +392,9 @@ class SignageHub(Displays displays) : Hub
 {
     public async Task Connect(int displayID)
     {
-        displays.Add(Context.ConnectionId, displayID);
+        // in the group before it counts as connected: a command sent once it counts reaches it
         await Groups.AddToGroupAsync(Context.ConnectionId, "D" + displayID);
+        displays.Add(Context.ConnectionId, displayID);
     }
 
     public override Task OnDisconnectedAsync(Exception? exception)

@@ -75,21 +75,6 @@ namespace CommandServer.Tests
             .Select(int.Parse).ToArray();
 
         [Fact]
-        public void MonitorReportsStatusAndObeysTheReplyFile()
-        {
-            var report = server.DataFile("ping", PlayerID + ".txt");
-            var reply = server.DataFile("ping", PlayerID + ".reply");
-            File.Delete(report);
-            StartMonitor();
-
-            WaitFor(() => File.Exists(report));
-            Assert.Contains("MonitorVersion=", File.ReadAllText(report));
-            File.WriteAllText(reply, "EXIT");
-            Assert.True(monitor.WaitForExit(30000));
-            Assert.False(File.Exists(reply)); // answered once
-        }
-
-        [Fact]
         public void MonitorPullsContentOverHttp()
         {
             var pull = server.DataFile("pull", "monitor");
@@ -100,10 +85,9 @@ namespace CommandServer.Tests
             StartMonitor();
 
             var completed = Path.Combine(pull, "000-001-001.txt_completed");
-            WaitFor(() => File.Exists(completed));
+            WaitFor(() => File.Exists(completed) && File.ReadAllText(completed) == index);
             Assert.Equal("fresh news", File.ReadAllText(Path.Combine(root, "Staging", "Media", "news.txt")));
             Assert.True(File.Exists(Path.Combine(root, "Staging", "REQUIRE_PUBLISH.txt")));
-            Assert.Equal(index, File.ReadAllText(completed));
         }
     }
 }

@@ -35,9 +35,8 @@ namespace Monitor.Tests
 
                 Assert.True(MonitorRig.WaitFor(() => rig.PlayerStarts.Length == 1), "player not started\n" + rig.Log());
                 Assert.Contains("-playerid=1002003", rig.PlayerStarts[0]);
-                Assert.True(MonitorRig.WaitFor(() => peer.Received.Contains("PLAYLIST") && File.Exists(Path.Combine(ftp.Folder, "001-002-003.txt_completed2"))), "no ping round\n" + rig.Log());
+                Assert.True(MonitorRig.WaitFor(() => peer.Received.Contains("PLAYLIST") && ftp.Read("001-002-003.txt_completed2").Contains("File=Media/a.jpg")), "no ping round\n" + rig.Log());
                 Assert.Equal("PING", peer.Received[0]);
-                Assert.Contains("File=Media/a.jpg", ftp.Read("001-002-003.txt_completed2"));
                 Assert.True(MonitorRig.WaitFor(() => peer.Received.Contains("PREVIEW NOW") && ftp.Read("1002003.jpg") == "jpeg", 10), "no preview\n" + rig.Log());
                 Assert.Single(rig.PlayerStarts);
 
@@ -84,8 +83,7 @@ namespace Monitor.Tests
                 rig.Settings.PullInterval = 60000;
                 rig.Start();
 
-                Assert.True(MonitorRig.WaitFor(() => File.Exists(Path.Combine(ftp.Folder, "001-002-003.txt_completed"))), "pull did not complete\n" + rig.Log());
-                Assert.Equal(index.Trim(), ftp.Read("001-002-003.txt_completed").Trim());
+                Assert.True(MonitorRig.WaitFor(() => ftp.Read("001-002-003.txt_completed").Trim() == index.Trim()), "pull did not complete\n" + rig.Log());
                 string media = Path.Combine(rig.Staging, "Media");
                 Assert.Equal("new file", File.ReadAllText(Path.Combine(media, "new.txt")));
                 Assert.Equal("changed", File.ReadAllText(Path.Combine(media, "changed.txt")));
@@ -160,7 +158,7 @@ namespace Monitor.Tests
                 rig.Settings.PullInterval = 60000;
                 rig.Start();
 
-                Assert.True(MonitorRig.WaitFor(() => File.Exists(Path.Combine(rig.Bin, "deployed.txt")), 40), "monitor not deployed\n" + rig.Log() + rig.Log(Path.Combine(rig.PlayerDir, "Monitor")));
+                Assert.True(MonitorRig.WaitFor(() => File.ReadAllText(Path.Combine(rig.Bin, "deployed.txt")) == "new monitor", 40), "monitor not deployed\n" + rig.Log() + rig.Log(Path.Combine(rig.PlayerDir, "Monitor")));
                 Assert.Contains("QUIT", peer.Received);
                 Assert.Equal("new player", File.ReadAllText(Path.Combine(rig.PlayerDir, "EmsScreen.exe")));
                 Assert.True(rig.Monitor.WaitForExit(10000), "old monitor still running");
