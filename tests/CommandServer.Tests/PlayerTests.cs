@@ -64,15 +64,20 @@ namespace CommandServer.Tests
             w.Write("data".ToCharArray()); w.Write(800); w.Write(new byte[800]);
             using (var wc = new WebClient())
             {
-                var id = wc.UploadData(server.Url + "api/signage/audio?DisplayID=" + PlayerRun.DisplayID, wav.ToArray());
-                var queued = server.DataFile("audio", PlayerRun.DisplayID.ToString(), System.Text.Encoding.ASCII.GetString(id) + ".wav");
-                Assert.True(File.Exists(queued));
+                var queued = new string[2];
+                for (int i = 0; i < queued.Length; i++)
+                {
+                    var id = wc.UploadData(server.Url + "api/signage/audio?DisplayID=" + PlayerRun.DisplayID, wav.ToArray());
+                    queued[i] = server.DataFile("audio", PlayerRun.DisplayID.ToString(), System.Text.Encoding.ASCII.GetString(id) + ".wav");
+                    Assert.True(File.Exists(queued[i]));
+                }
 
                 WaitFor(() => wc.UploadString(server.Url + "api/signage/play?DisplayID=" + PlayerRun.DisplayID, "") == "OK");
-                WaitFor(() => !File.Exists(queued));
+                WaitFor(() => !File.Exists(queued[0]) && !File.Exists(queued[1]));
             }
-            var played = Assert.Single(Directory.GetFiles(player.PlayerDir, "*.wav"));
-            Assert.Equal(wav.ToArray(), File.ReadAllBytes(played));
+            var played = Directory.GetFiles(player.PlayerDir, "*.wav");
+            Assert.Equal(2, played.Length);
+            Assert.All(played, f => Assert.Equal(wav.ToArray(), File.ReadAllBytes(f)));
         }
 
         [Fact]
@@ -83,11 +88,13 @@ namespace CommandServer.Tests
             player.Start();
 
             var uploaded = server.DataFile("logs", PlayerRun.DisplayID.ToString(), "track_20260101.log.gz");
-            WaitFor(() => File.Exists(uploaded) && new FileInfo(uploaded).Length > 0);
-            Thread.Sleep(500);
-            using (var gz = new GZipStream(File.OpenRead(uploaded), CompressionMode.Decompress))
-                Assert.Equal("an old day's tracking", new StreamReader(gz).ReadToEnd());
-            Assert.False(File.Exists(Path.Combine(player.PlayerDir, "track", "track_20260101.log")));
+            string Read()
+            {
+                try { using (var gz = new GZipStream(File.OpenRead(uploaded), CompressionMode.Decompress)) return new StreamReader(gz).ReadToEnd(); }
+                catch (Exception) { return null; } // not there yet, or still being written
+            }
+            WaitFor(() => Read() == "an old day's tracking");
+            WaitFor(() => !File.Exists(Path.Combine(player.PlayerDir, "track", "track_20260101.log")));
         }
     }
 }

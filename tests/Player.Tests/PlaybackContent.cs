@@ -106,6 +106,17 @@ namespace Player.Tests
             }
         }
 
+        /// <summary>0.1 s of 8 kHz 8-bit mono silence.</summary>
+        public static byte[] Wav()
+        {
+            var wav = new MemoryStream();
+            var w = new BinaryWriter(wav);
+            w.Write("RIFF".ToCharArray()); w.Write(36 + 800); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
+            w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8);
+            w.Write("data".ToCharArray()); w.Write(800); w.Write(new byte[800]);
+            return wav.ToArray();
+        }
+
         /// <summary>Compiles a console program (the body of Main(string[] a)) to the given file.</summary>
         public static void Program(string path, string mainBody)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -41,11 +42,10 @@ namespace Player.Tests
                 Assert.Contains("File=a.png", root.Command("PLAYLIST"));
 
                 Send(root, "PAUSE");
-                Thread.Sleep(500);
-                int paused = Played(root).Count;
+                // paused: no item starts for 2.5 s (each lasts 1 s)
+                int paused = 0;
+                Assert.True(PlayerRoot.WaitFor(() => { paused = Played(root).Count; Thread.Sleep(2500); return Played(root).Count == paused; }), root.Log());
                 string last = Played(root).Last();
-                Thread.Sleep(2500);
-                Assert.Equal(paused, Played(root).Count);
 
                 string[] order = { "a.png", "b.png", "c.png" };
                 string next = order[(Array.IndexOf(order, last) + 1) % 3];
@@ -65,20 +65,22 @@ namespace Player.Tests
         }
 
         [Fact]
-        public void AudioSchedule_PlaysTheHighestPriorityAudioEvent()
+        public void AudioSchedule_PlaysEveryFileOfTheHighestPriorityAudioEvent()
         {
             var root = new PlayerRoot(17052);
             using (root)
             {
-                WritePlaylist(root, "loud.ems", Of(1, "loud.wav"));
+                WritePlaylist(root, "loud.ems", Of(1, "loud.wav", "loud2.wav"));
                 WritePlaylist(root, "quiet.ems", Of(1, "quiet.wav"));
+                foreach (var f in new[] { "loud.wav", "loud2.wav", "quiet.wav" })
+                    File.WriteAllBytes(root.PathOf("Audio/" + f), Wav());
                 // audio events have a negative TouchTimeout; the higher priority is listed first
                 WriteSchedule(root, Tuple.Create("loud.ems", 5, -1), Tuple.Create("quiet.ems", 1, -1));
                 root.Start();
 
-                Assert.True(PlayerRoot.WaitFor(() => root.Log().Contains("Playing audio file: ")), root.Log());
-                Thread.Sleep(2000);
-                Assert.Contains("Playing audio file: loud.wav", root.Log());
+                // both files played through: the list wraps round to the first again
+                Assert.True(PlayerRoot.WaitFor(() => root.Log().Split('\n').Count(l => l.Contains("Playing audio file: loud.wav")) >= 2
+                    && root.Log().Contains("Playing audio file: loud2.wav")), root.Log());
                 Assert.DoesNotContain("Playing audio file: quiet.wav", root.Log());
             }
         }
