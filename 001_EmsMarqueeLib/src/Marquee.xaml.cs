@@ -336,6 +336,10 @@ namespace EmsMarqueeLib
             this.Refresh();            
             this.watcher.Changed += Watcher_Changed;
             this.dispatcherTimer.Tick += dispatcherTimer_Tick;
+            this.Closed -= Marquee_Closed;
+            this.Closed += Marquee_Closed;
+            this.SizeChanged -= Marquee_SizeChanged;
+            this.SizeChanged += Marquee_SizeChanged;
             // The 5 ms timer only calls CheckWatcher, which keeps the file watcher matched to
             // NetPath.
             this.dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 5);
@@ -343,8 +347,8 @@ namespace EmsMarqueeLib
         }
         /// <summary>
         /// Clears the animation and block pools and detaches every handler, including the window
-        /// events, so a following Start subscribes each of them once. Loaded, Closed and
-        /// SizeChanged are not reattached by Start.
+        /// events, so a following Start subscribes each of them once. Loaded is not reattached
+        /// by Start.
         /// </summary>
         public void Stop()
         {
@@ -674,10 +678,12 @@ namespace EmsMarqueeLib
         /// </summary>
         void ReloadConfig(string path)
         {
+            bool stopped = false;
             try
             {
                 if (!string.IsNullOrEmpty(path) && File.Exists(path))
                 {
+                    stopped = !this.FirstTime;
                     if (!this.FirstTime)
                     {
                         this.Stop();                        
@@ -693,7 +699,13 @@ namespace EmsMarqueeLib
                     this.FirstTime = false;
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                if (stopped)
+                {
+                    try { this.Start(); } catch (Exception) { }
+                }
+            }
         }
         /// <summary>
         /// Points the watcher at NetPath when one is set and watching is off, and turns it off when
@@ -924,11 +936,11 @@ namespace EmsMarqueeLib
                     {                        
                         if (this.ContinuousStream)
                         {
-                            left = Canvas.GetTop(tb) + tb.ActualHeight + this.Speed;
+                            left = Canvas.GetTop(tb) - this.CanvasMain.ActualHeight + tb.ActualHeight + this.Speed;
                         }
                         else
                         {
-                            left = Canvas.GetTop(tb) + tb.ActualHeight + this.CanvasMain.ActualHeight;
+                            left = Canvas.GetTop(tb) + tb.ActualHeight;
                         }
                     }
                     else if (output.Direction == TickerFlowDirection.TypeFromLeft || output.Direction == TickerFlowDirection.TypeFromCenter || output.Direction == TickerFlowDirection.TypeFromRight)
@@ -1005,7 +1017,7 @@ namespace EmsMarqueeLib
             if (!this.Fonts.ContainsKey(output.TextFont)) this.Fonts.Add(output.TextFont, new System.Windows.Media.FontFamily(output.TextFont));
             tb.FontFamily = this.Fonts[output.TextFont];
 
-            if (output.Blinking)
+            if (output.Blinking && output.BlinkSpeed != 0)
             {
                 // A new brush is made for each blinking block because the opacity animation runs
                 // on the brush. A brush shared from the cache would make every block of that
@@ -1013,8 +1025,8 @@ namespace EmsMarqueeLib
                 var scb = new SolidColorBrush(output.TextColor);
                 DoubleAnimationUsingKeyFrames dani = new DoubleAnimationUsingKeyFrames();
                 // One blink cycle lasts 5 / BlinkSpeed seconds; the default of 5 gives 1 s,
-                // visible for the first half and hidden for the second. A BlinkSpeed of zero gives
-                // an infinite duration.
+                // visible for the first half and hidden for the second. A BlinkSpeed of zero shows
+                // the text steadily without blinking.
                 dani.Duration = new Duration(TimeSpan.FromSeconds(5.0 / output.BlinkSpeed));
                 dani.KeyFrames.Add(new DiscreteDoubleKeyFrame(1.0, KeyTime.FromPercent(0.0)));
                 dani.KeyFrames.Add(new DiscreteDoubleKeyFrame(0.0, KeyTime.FromPercent(0.5)));
@@ -1215,7 +1227,8 @@ namespace EmsMarqueeLib
                     // the icon's aspect ratio.
                     imageControl.Stretch = Stretch.Fill;
                     imageControl.Source = image;
-                    this.CanvasMain.Children.Add(imageControl);
+                    if (output.Direction == TickerFlowDirection.LeftToRight || output.Direction == TickerFlowDirection.RightToLeft || output.Direction == TickerFlowDirection.TopDown || output.Direction == TickerFlowDirection.BottomUp)
+                        this.CanvasMain.Children.Add(imageControl);
                     if (output.Direction == TickerFlowDirection.LeftToRight || output.Direction == TickerFlowDirection.RightToLeft)
                     {
                         EnhancedDoubleAnimation anim = new EnhancedDoubleAnimation();
