@@ -958,19 +958,16 @@ namespace DalteZo
                 {
                     if ((DateTime.Now - LastPing).TotalHours >= 6)
                     {
-                        labelStatus.BackColor = System.Drawing.Color.Red;
-                        picStatus.Image = global::DalteZo.Properties.Resources.button_red;
+                        Invoke((MethodInvoker)(() => { labelStatus.BackColor = System.Drawing.Color.Red; picStatus.Image = global::DalteZo.Properties.Resources.button_red; }));
                     }
                     else
                     {
-                        labelStatus.BackColor = System.Drawing.Color.Yellow;
-                        picStatus.Image = global::DalteZo.Properties.Resources.button_yellow;
+                        Invoke((MethodInvoker)(() => { labelStatus.BackColor = System.Drawing.Color.Yellow; picStatus.Image = global::DalteZo.Properties.Resources.button_yellow; }));
                     }
                 }
                 else
                 {
-                    labelStatus.BackColor = System.Drawing.Color.Green;
-                    picStatus.Image = global::DalteZo.Properties.Resources.button_green;
+                    Invoke((MethodInvoker)(() => { labelStatus.BackColor = System.Drawing.Color.Green; picStatus.Image = global::DalteZo.Properties.Resources.button_green; }));
                     LastPing = DateTime.Now;
                     labelLast.Invoke(new SetTimeHandler(SetTime), new object[] { LastPing.ToString("yyyyMMdd HHmmss") });
                 }
