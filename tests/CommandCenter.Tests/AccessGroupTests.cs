@@ -37,6 +37,12 @@ namespace CommandCenter.Tests
             Assert.True(merged.HasAccess("PUBLISH", "RWD"));
             Assert.True(merged.HasAccess("SCHEDULE", "R"));
             Assert.False(editor.HasAccess("PUBLISH", "D"));
+
+            // A power the merge took over keeps its flags apart from the group it came from.
+            var reporter = Group(4, ("REPORT", "R"));
+            merged.Merge(reporter);
+            merged.Merge(Group(5, ("REPORT", "W")));
+            Assert.False(reporter.HasAccess("REPORT", "W"));
         }
     }
 }

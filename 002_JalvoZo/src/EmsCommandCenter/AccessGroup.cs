@@ -134,10 +134,10 @@ namespace EmsCommandCenter
       foreach (var otherPower in value.Powers)
       {
         var power = Powers.FirstOrDefault(p => p.Command == otherPower.Command);
-        // The other group's AccessPower instance is added, not a copy, so later flag merges into
-        // it also change the source group.
+        // A copy of the other group's AccessPower is added, so later flag merges into it leave the
+        // source group untouched.
         if (power == null)
-          Powers.Add(otherPower);
+          Powers.Add(new AccessPower { Command = otherPower.Command, Flags = otherPower.Flags });
         else
           foreach (var flag in otherPower.Flags)
             if (!power.Flags.Contains(flag))
