@@ -242,6 +242,9 @@ namespace EmsCommandCenter
 			if (record.AccessGroupID != ROOT_ID)
 				return null;
 
+			await SqlOperations.Execute("DELETE " + sql.POWER_TABLE_NAME + " WHERE AccessGroupID = @AccessGroupID",
+				new SqlParameter("@AccessGroupID", record.AccessGroupID));
+
 			foreach (AccessPower p in record.Powers)
 			{
 				await SqlOperations.Execute(sql.ADD_ACCESS_POWER,
@@ -280,7 +283,7 @@ namespace EmsCommandCenter
 			CurrentGroup = ag;
 			EmsAppData.IsEmsEnabled = EmsAppData.IsEmsEnabled && CurrentGroup.EmsAccess;
 			EmsAppData.IsFbsEnabled = EmsAppData.IsFbsEnabled && CurrentGroup.FbsAccess;
-			EmsAppData.IsFbs2Enabled = EmsAppData.IsFbsEnabled && CurrentGroup.FbsAccess;
+			EmsAppData.IsFbs2Enabled = EmsAppData.IsFbs2Enabled && CurrentGroup.FbsAccess;
 			EmsAppData.IsCfsEnabled = EmsAppData.IsCfsEnabled && CurrentGroup.CfsAccess;
 			EmsAppData.IsCmsEnabled = EmsAppData.IsCmsEnabled && CurrentGroup.CmsAccess;
 			EmsAppData.IsDtdEnabled = EmsAppData.IsDtdEnabled && CurrentGroup.DtdAccess;
@@ -414,7 +417,7 @@ VALUES ('SUPER USER', @EmsAccess, @FbsAccess, @CfsAccess, @DtdAccess, @FasAccess
 			public virtual string SELECT_IDENTITY => "SELECT IDENT_CURRENT('" + GROUP_TABLE_NAME + "')";
 
 			public virtual string ADD_ACCESS_GROUP => 
-				"INSERT INTO " + GROUP_TABLE_NAME + " ([AccessGroupName], [EmsAccess], [FbsAccess], [CfsAccess], [CmsAccess], [DtdAccess], [FasAccess], [KpjAccess],[ExtendedQueueEnabled]) VALUES (@AccessGroupName, @EmsAccess, @FbsAccess, @CfsAccess, @CmsAccess, @DtdAccess, @FasAccess, @KpjAccess,@ExtendedQueueEnabled); " + "SELECT IDENT_CURRENT('" + GROUP_TABLE_NAME + "');";
+				"INSERT INTO " + GROUP_TABLE_NAME + " ([AccessGroupName], [EmsAccess], [FbsAccess], [CfsAccess], [CmsAccess], [DtdAccess], [FasAccess], [KpjAccess],[ExtendedQueueEnabled],[MappedRole]) VALUES (@AccessGroupName, @EmsAccess, @FbsAccess, @CfsAccess, @CmsAccess, @DtdAccess, @FasAccess, @KpjAccess,@ExtendedQueueEnabled,@MappedRole); " + "SELECT IDENT_CURRENT('" + GROUP_TABLE_NAME + "');";
 
 			public virtual string UPDATE_ACCESS_GROUP =>
 				"UPDATE " + GROUP_TABLE_NAME + " SET [AccessGroupName] = @AccessGroupName, [MappedRole] = @MappedRole WHERE AccessGroupID = @AccessGroupID; DELETE " + POWER_TABLE_NAME + " WHERE AccessGroupID = @AccessGroupID;";
