@@ -39,7 +39,7 @@ namespace EmsCommandCenter.EMS.Operations
 
         public EmsFileInfo(DirectoryInfo dirInfo)
         {
-            FullPath = null;
+            FullPath = dirInfo.FullName;
             InfoType = EmsInfoType.Directory;
             // For a folder, Length holds the number of files directly inside it, not a byte size.
             Length = dirInfo.GetFiles().Length;
