@@ -80,7 +80,7 @@ namespace EmsCommandCenter.EMS.Operations
                 var rootFolder = archive ? GlobalSettings.ArchiveFolder : GlobalSettings.WorkFolder;
                 if (destination.StartsWith(rootFolder) && destination.Length > rootFolder.Length + 1) destination = destination.Substring(rootFolder.Length + 1);
 
-                using (var sourceStream = File.Open(source, FileMode.Open))
+                using (var sourceStream = File.Open(source, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     using (var byteArrayContent = new StreamContent(sourceStream))
                     {
@@ -379,6 +379,7 @@ namespace EmsCommandCenter.EMS.Operations
                 }
                 // The file is first copied into memory so the file handle closes here and the file
                 // on disk stays unlocked while the Image is in use.
+                ms.Seek(0, SeekOrigin.Begin);
                 return Image.FromStream(ms);
             }
             else
@@ -393,6 +394,7 @@ namespace EmsCommandCenter.EMS.Operations
                 }
                 // Same in-memory copy as the local branch, so the HTTP response stream can close
                 // before the Image is used.
+                ms.Seek(0, SeekOrigin.Begin);
                 return Image.FromStream(ms);
             }
         }
