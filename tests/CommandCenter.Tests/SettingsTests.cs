@@ -54,6 +54,7 @@ namespace CommandCenter.Tests
                 registry.SetAppSetting(EmsAppData.USER_KEY, "sa");
                 registry.SaveSettings();
                 Assert.Equal("Server=db01;Database=EMS;Integrated Security=SSPI", EmsAppData.GetDbConnString(file));
+                Assert.Equal("Server=db01;Integrated Security=SSPI;Database=master", EmsAppData.GetMasterConnString(new AppRegistry(file)));
 
                 registry.SetAppSetting(EmsAppData.OLD_PASSWORD_KEY, "plain");
                 registry.SaveSettings();

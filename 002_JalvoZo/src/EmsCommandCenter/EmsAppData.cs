@@ -1367,9 +1367,8 @@ ALTER DATABASE [{0}] SET  READ_WRITE
 
         /// <summary>
         /// Builds a connection string for the master database, using the same server and optional
-        /// port rules as GetDbConnString. Unlike that method, it has no integrated-security branch:
-        /// it always emits a User ID and Password pair. When neither password key is present, both
-        /// values come from whatever GetAppSetting returns for the missing keys.
+        /// port rules as GetDbConnString. Like that method, it uses integrated security when
+        /// neither password key is present.
         /// </summary>
         public static string GetMasterConnString(TELLERA.AppRegistry registry)
         {
@@ -1389,12 +1388,18 @@ ALTER DATABASE [{0}] SET  READ_WRITE
                    registry.GetAppSetting(EmsAppData.USER_KEY),
                    EmsAppData.Decrypt(registry.GetAppSetting(EmsAppData.PASSWORD_KEY))
                );
-            else
+            else if (registry.ContainsAppSetting(EmsAppData.OLD_PASSWORD_KEY))
                 return String.Format(
                 @"Server={0};User ID={1};Password={2};Database=master",
                    server,
                    registry.GetAppSetting(EmsAppData.USER_KEY),
                    registry.GetAppSetting(EmsAppData.OLD_PASSWORD_KEY)
+               );
+            // Windows authentication if no password key is present
+            else
+                return String.Format(
+                @"Server={0};Integrated Security=SSPI;Database=master",
+                   server
                );
         }
 
