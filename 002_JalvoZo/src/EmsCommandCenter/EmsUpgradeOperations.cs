@@ -989,7 +989,9 @@ ALTER TABLE dbo.Approval ADD CONSTRAINT
             // [32]:Version 32
 @"
 ALTER TABLE dbo.Display ADD
-    SmsSend int NULL,
+    SmsSend int NULL;
+IF COL_LENGTH('dbo.Display', 'DirectoryID') IS NULL
+    ALTER TABLE dbo.Display ADD
 	DirectoryID int NULL;
 ",
 
