@@ -51,7 +51,7 @@ public static class DataObjectExtensions
             // write-only properties.
             if (property.CanRead && !property.GetMethod.IsVirtual)
                 if (attrs == null || attrs.Length == 0)
-                    tbl.Columns.Add(property.Name, property.PropertyType);
+                    tbl.Columns.Add(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
         }
         return tbl;
     }
@@ -71,7 +71,7 @@ public static class DataObjectExtensions
             {
                 var value = property.GetValue(dataObject, null);
                 if (tbl.Columns.Contains(property.Name))
-                    row[property.Name] = value;
+                    row[property.Name] = value ?? DBNull.Value;
             }
         }
         tbl.Rows.Add(row);
@@ -92,8 +92,8 @@ public static class DataObjectExtensions
             if (prop.CanRead)
             {
                 var val = prop.GetValue(dataObject);
-                var col = dt.Columns.Add(prop.Name, prop.PropertyType);
-                row[col] = val;
+                var col = dt.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
+                row[col] = val ?? DBNull.Value;
             }
         }
         dt.Rows.Add(row);
