@@ -465,6 +465,13 @@ namespace EmsCommandCenter {
             if (result.IsCompleted) {
                 try {
                     int i = this.Stream.EndRead(result);
+                    if (i == 0) {
+                        this.Client.Close();
+                        if (Process != null) {
+                            this.Process();
+                        }
+                        return;
+                    }
                     this.Data += System.Text.Encoding.ASCII.GetString(this.Buffer, 0, i);
                     int idx = this.Data.IndexOf("<EMS_EOT>");
                     while (idx >= 0) {
