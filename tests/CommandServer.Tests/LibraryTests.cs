@@ -50,6 +50,10 @@ namespace CommandServer.Tests
             await FileOperations.DeleteFile(Path.Combine(media, "clip.txt"));
             Assert.False(await FileOperations.FileExists(Path.Combine(media, "clip.txt")));
             Assert.True(File.Exists(server.DataFile("work", "DISPLAY_GROUP_1", "Media", "copy.txt")));
+
+            // A new name with the query's own delimiters in it arrives whole.
+            await FileOperations.CopyFile(Path.Combine(media, "copy.txt"), Path.Combine(media, "R&D=1+1.txt"));
+            Assert.True(File.Exists(server.DataFile("work", "DISPLAY_GROUP_1", "Media", "R&D=1+1.txt")));
         }
 
         [Fact]

@@ -10,10 +10,11 @@ namespace JalvoZo
     {
         public static string Escape(string input)
         {
-            // EscapeUriString leaves '#' untouched, so it is encoded by hand to keep it from
-            // starting a fragment.
+            // EscapeUriString leaves '#' and the query delimiters '&', '=' and '+' untouched, so
+            // they are encoded by hand to keep a value from starting a fragment or splitting the
+            // query. '/' stays, as the server's routes take paths.
             return Uri.EscapeUriString(input ?? "")
-                      .Replace("#", "%23");
+                      .Replace("#", "%23").Replace("&", "%26").Replace("=", "%3D").Replace("+", "%2B");
         }
     }
 }
