@@ -209,8 +209,8 @@ namespace EMSScreen
     }
     /// <summary>
     /// Marks the current layout as old before a new one is built. Audio controls are kept. Frames
-    /// hosted in their own floating form are not children of this form, so they are not recorded
-    /// here.
+    /// hosted in their own floating form are not children of this form, so they are recorded from
+    /// the active frames.
     /// </summary>
     public void SetCheckpointFrames()
     {
@@ -232,6 +232,11 @@ namespace EMSScreen
               CheckControls.Add(ctrl);
             }
           }
+        }
+        foreach (var frame in ActiveFrames.ToList())
+        {
+          if (frame.FloatingForm != null && !CheckFrames.Contains(frame))
+            CheckFrames.Add(frame);
         }
         // The capture timer is dropped, and CaptureScreenSetTimer creates a new one on its next
         // call.
@@ -522,6 +527,16 @@ namespace EMSScreen
         var file = HotKeyData.Files?.FirstOrDefault(x => x.HotKey == (int)e.KeyCode && !string.IsNullOrEmpty(x.File));
         if (file != null)
         {
+          if (!authenticated)
+          {
+            PasswordForm frmPass = new PasswordForm();
+            if (frmPass.ShowDialog() == DialogResult.OK)
+              authenticated = true;
+            else
+              return;
+          }
+          if (loading || CheckFrames.Count > 0)
+            return;
 
           // Set so playlist switches arriving meanwhile are skipped.
           loading = true;
