@@ -486,11 +486,11 @@ namespace EMSScreen
                 EMSService emsService = EMSService.EmsServiceObj;
                 if (emsService.InvokeRequired)
                 {
-                    ScreenOperationsDelegate flr = new ScreenOperationsDelegate(async () => {
+                    Func<Task> flr = new Func<Task>(async () => {
                         await emsService.DestroyScreen();
                         Taskbar.Show();
                     });
-                    emsService.Invoke(flr);
+                    await (Task)emsService.Invoke(flr);
                 }
                 else
                 {
