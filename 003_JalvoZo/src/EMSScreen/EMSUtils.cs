@@ -31,7 +31,7 @@ namespace EMSScreen
             foreach (string f in Directory.GetFiles(curr))
             {
                 FileInfo inf = new FileInfo(f);
-                svc.WriteResponse(state, "FILE|{0}|{1}|{2}|{3}{4}", f.Substring(root.Length + 1), inf.Length, inf.LastWriteTime, inf.LastWriteTime.ToString("s"), checksum ? "|" + Checksum(f) : "");
+                svc.WriteResponse(state, "FILE|{0}|{1}|{2}|{3}{4}", f.Substring(root.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1), inf.Length, inf.LastWriteTime, inf.LastWriteTime.ToString("s"), checksum ? "|" + Checksum(f) : "");
             }
             foreach (string dir in Directory.GetDirectories(curr))
                 ListFiles(svc, state, dir, root, checksum);
@@ -73,7 +73,7 @@ namespace EMSScreen
                     if (logFiles) Logger.WriteLog("MOVEDIR", "{0} => {1}", f, destFile);
                     if (File.Exists(destFile)) File.Delete(destFile);
                     if (Directory.Exists(destFile))
-                        MoveFolder(f, destFile);
+                        MoveFolder(f, destFile, testExclude, logFiles);
                     else
                         Directory.Move(f, destFile);
                 }
