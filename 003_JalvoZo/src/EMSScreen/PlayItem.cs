@@ -76,6 +76,7 @@ namespace EMSScreen
         public PowerPointViewer PowerPoint;
         public PictureBox Picture;
         private System.Threading.CancellationTokenSource CancellationToken;
+        private int RefreshRate;
         private VlcViewer VlcPlayer;
         private Vlc.DotNet.Forms.VlcControl VlcControl;
         private ThreadForm ThreadTape;
@@ -321,7 +322,18 @@ namespace EMSScreen
             }
 
             if (Picture != null)
+            {
                 Picture.Visible = true;
+                if (CancellationToken != null && CancellationToken.IsCancellationRequested && Picture.Tag is string refreshSource)
+                {
+                    CancellationToken = new System.Threading.CancellationTokenSource();
+                    var refreshToken = CancellationToken.Token;
+                    _ = Task.Run(async () =>
+                    {
+                        await RefreshStream(RefreshRate, refreshSource, refreshToken);
+                    }, refreshToken);
+                }
+            }
 
             if (WebBrowser != null)
                 WebBrowser.Visible = true;
@@ -331,7 +343,7 @@ namespace EMSScreen
                 if (!string.IsNullOrEmpty(WebViewTvContent?.ResumeScript))
                     await WebView2.ExecuteScriptAsync(WebViewTvContent.ResumeScript);
                 WebView2.Visible = true;
-                WebView2.CoreWebView2.IsMuted = false;
+                WebView2.CoreWebView2.IsMuted = (Parent?.PermanentMute ?? false) || (Parent?.MyScrDesc?.AudioMuted ?? false);
             }
 
             if (Screen != null)
@@ -514,7 +526,7 @@ namespace EMSScreen
 
             if(SubItems.Count > 0)
             {
-                await SubItems[++SubItemIndex % SubItems.Count].Stop(false, destroyingFrame);
+                await SubItems[SubItemIndex % SubItems.Count].Stop(false, destroyingFrame);
             }
 
             Tracking.WriteLog($"STOP/{FrameID}/{Parent.PlaylistName}", Tracking.GetPath(FileName, EMSConsts.GetBasePath()));
@@ -528,7 +540,7 @@ namespace EMSScreen
                     PerformUwpAction(System.IO.File.ReadAllText(FileName).Trim(), CloseUwpAppsViaProcessName);
                     return;
                 }
-                while (PluginState == ProcessState.Starting && !oldProcess.StartInfo.RedirectStandardOutput)
+                while (PluginState == ProcessState.Starting && ProcessCleanupRequired && !oldProcess.StartInfo.RedirectStandardOutput)
                     Application.DoEvents();
                 PluginState = ProcessState.Stopping;
                 if (oldProcess != null)
@@ -690,7 +702,14 @@ namespace EMSScreen
         {
             if( NoCloseProcess != null)
             {
-                NoCloseProcess.CloseMainWindow();
+                try
+                {
+                    NoCloseProcess.CloseMainWindow();
+                }
+                catch (Exception e)
+                {
+                    Logger.WriteLog("Destroy", e);
+                }
                 NoCloseProcess.Close();
             }
             CloseProcess(Process, ProcessCleanupRequired);
@@ -733,6 +752,7 @@ namespace EMSScreen
 
             if (Picture != null)
             {
+                CancellationToken?.Cancel();
                 Parent.Controls.Remove(Picture);
                 if (Picture.Image != null)
                 {
@@ -746,12 +766,14 @@ namespace EMSScreen
             if (WebBrowser != null)
             {
                 Parent.Controls.Remove(WebBrowser);
+                WebBrowser.Dispose();
                 WebBrowser = null;
             }
 
             if (WebView2 != null)
             {
                 Parent.Controls.Remove(WebView2);
+                WebView2.Dispose();
                 WebView2 = null;
             }
 
@@ -1138,6 +1160,7 @@ namespace EMSScreen
                         Parent.Controls.Add(Picture);
                         if (!int.TryParse(File.ReadAllText(FileName), out var refreshRate))
                             Logger.WriteLog("imagex", "bad channel: " + Path.GetFileNameWithoutExtension(FileName));
+                        RefreshRate = refreshRate;
                         using (var img = Image.FromFile(sourceFile))
                         {
                             ShowImage(img);
@@ -1813,7 +1836,13 @@ namespace EMSScreen
                                 Process.Start();
                                 WaitForCapture(Process, true);
                             }
-                            catch (Exception) { }
+                            catch (Exception e)
+                            {
+                                Logger.WriteLog("Preload", e);
+                                PluginState = ProcessState.Stopped;
+                                LoadedPlugins.Remove(this);
+                                break;
+                            }
 
                             IsReady = true;
                         }
@@ -1898,7 +1927,7 @@ namespace EMSScreen
                 {
                     var item = new ScriptVar(row["Key"] as string ?? "", row["Value"] as string ?? "");
                     if (frame != null)
-                        await frame.EvaluateScriptAsync($"{item.Key} = '{item.Value}';");
+                        await frame.EvaluateScriptAsync($"{item.Key} = {JsonConvert.SerializeObject(item.Value)};");
                 }
                 if (frame != null)
                     await frame.EvaluateScriptAsync("refreshEMS();");
