@@ -298,7 +298,7 @@ namespace EMSScreen
                     // The media section looks up frame names through Speech.Frames. When frame
                     // commands are off it still needs that map, so the map is built here, which
                     // requires frames to be non-null.
-                    if (Speech.Frames == null)
+                    if (Speech.Frames == null || frames != null)
                         Speech.Frames = frames.ToDictionary(x => x.FrameID);
 
                     var mediaGB = new GrammarBuilder();
@@ -445,7 +445,7 @@ namespace EMSScreen
                     response = PlaySpeechResponse(sorry, recog.ContainsKey("quote") ? recog["quote"].Value as string : null);
 
 
-                    switch (commandName)
+                    switch (sorry.Command)
                     {
                         #region QUIT
                         case "QUIT":
