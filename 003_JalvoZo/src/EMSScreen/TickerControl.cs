@@ -328,7 +328,8 @@ namespace EMSScreen
                         {
                             using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(value)))
                             {
-                                Icon = Image.FromStream(ms);
+                                using (Image img = Image.FromStream(ms))
+                                    Icon = new Bitmap(img);
                                 if (oldIcon != null)
                                     oldIcon.Dispose();
                             }
@@ -784,11 +785,18 @@ namespace EMSScreen
         {
             if (!String.IsNullOrEmpty(NetPath) && File.Exists(NetPath))
             {
-                System.Configuration.ExeConfigurationFileMap configFile = new ExeConfigurationFileMap();
-                configFile.ExeConfigFilename = e.FullPath;
-                System.Configuration.Configuration conf = ConfigurationManager.OpenMappedExeConfiguration(configFile, ConfigurationUserLevel.None);
+                try
+                {
+                    System.Configuration.ExeConfigurationFileMap configFile = new ExeConfigurationFileMap();
+                    configFile.ExeConfigFilename = e.FullPath;
+                    System.Configuration.Configuration conf = ConfigurationManager.OpenMappedExeConfiguration(configFile, ConfigurationUserLevel.None);
 
-                LoadConfiguration(conf, MediaRootFolder, true);
+                    LoadConfiguration(conf, MediaRootFolder, true);
+                }
+                catch (Exception ex)
+                {
+                    Logger.WriteLog("load", ex);
+                }
             }
         }
 
