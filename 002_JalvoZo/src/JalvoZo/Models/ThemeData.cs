@@ -597,8 +597,8 @@ namespace JalvoZo.Models
         }
         /// <summary>
         /// This copies every theme setting from source into this instance. Colours go through their
-        /// hex string properties, so only RGB reaches these fields. The Fbs active background
-        /// colours and alphas, and the icon and upload file fields, are not copied here. A null
+        /// hex string properties, so only RGB reaches these fields; the Fbs active background
+        /// colours carry their alphas. The icon and upload file fields are not copied here. A null
         /// source throws at its first access.
         /// </summary>
         public void CopyFrom(ThemeData source)
@@ -672,6 +672,7 @@ namespace JalvoZo.Models
             FbsDirectoryBackgroundHeight = source.FbsDirectoryBackgroundHeight;
             FbsDirectoryEventWidth = source.FbsDirectoryEventWidth;
             FbsDirectoryPageSize = source.FbsDirectoryPageSize;
+            FbsDirectoryActiveBackColor = source.FbsDirectoryActiveBackColor;
             // The same create-then-copy rule applies to each facility format.
             if (FbsFacilityTitle == null)
                 FbsFacilityTitle = new HtmlFormat();
@@ -708,6 +709,7 @@ namespace JalvoZo.Models
             FbsFloorBackgroundHeight = source.FbsFloorBackgroundHeight;
             FbsFloorEventWidth = source.FbsFloorEventWidth;
             FbsFloorPageSize = source.FbsFloorPageSize;
+            FbsFloorActiveBackColor = source.FbsFloorActiveBackColor;
         }
         public int FbsDirectoryActiveBackRed { get; set; }
         public int FbsDirectoryActiveBackGreen { get; set; }

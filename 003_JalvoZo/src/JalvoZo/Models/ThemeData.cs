@@ -658,6 +658,7 @@ namespace JalvoZo.Models
 			this.FbsDirectoryBackgroundHeight = source.FbsDirectoryBackgroundHeight;
 			this.FbsDirectoryEventWidth= source.FbsDirectoryEventWidth;
 			this.FbsDirectoryPageSize = source.FbsDirectoryPageSize;
+			this.FbsDirectoryActiveBackColor = source.FbsDirectoryActiveBackColor;
 
 			// Same null guard for each facility-page format before copying into it.
 			if (this.FbsFacilityTitle == null)
@@ -714,6 +715,7 @@ namespace JalvoZo.Models
 			this.FbsFloorBackgroundHeight = source.FbsFloorBackgroundHeight;
 			this.FbsFloorEventWidth = source.FbsFloorEventWidth;
 			this.FbsFloorPageSize = source.FbsFloorPageSize;
+			this.FbsFloorActiveBackColor = source.FbsFloorActiveBackColor;
 		}
 
 		/// <summary>
