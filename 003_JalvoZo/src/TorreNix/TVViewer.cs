@@ -278,6 +278,7 @@ namespace TorreNix
                 {
                   
                     timerCapture.Stop();
+                    if (!Captured) ViewerWindow = processViewer.MainWindowHandle;
                     processViewer.Close();
                     // Cleared before the close message so that processViewer_Exited does not
                     // reopen the viewer.
@@ -327,7 +328,7 @@ namespace TorreNix
                 timerCapture.Interval = 45000; // 45s allowance
                 timerCapture.Start();
                 // Moves the pointer to the top-right edge of the active form.
-                Cursor.Position = new Point(System.Windows.Forms.Form.ActiveForm.Width, 0);
+                Cursor.Position = new Point((System.Windows.Forms.Form.ActiveForm ?? this.ParentForm).Width, 0);
                 return;
             }
             picNoSignal.Visible = true;
