@@ -64,6 +64,10 @@ namespace Eltador
 				}
 			}
 
+			if (string.IsNullOrEmpty(sPassword)) {
+				context.Response.Write("3"); return;
+			}
+
 			// retrieve server time
 			TimeSpan ServerTime = System.DateTime.Now.ToUniversalTime().TimeOfDay;
 

@@ -432,6 +432,7 @@ namespace Webcon.Tests
 			Assert.Equal("2", Activate(web, "5", "admin", "admin", "noon"));
 			Assert.Equal("3", Activate(web, "5", "admin", "wrong", Now()));
 			Assert.Equal("3", Activate(web, "5", "admin", "admin", Now(), "bad"));
+			Assert.Equal("3", Activate(web, "5", "nobody", "", Now()));
 			string stale = ((int)DateTime.UtcNow.TimeOfDay.TotalSeconds + 43200) % 86400 + "";
 			Assert.Equal("4", Activate(web, "5", "admin", "admin", stale));
 		}
