@@ -106,7 +106,7 @@ namespace Eltador
 				}
 				else
 				{
-					lblFilename.Text = Filename + " (file not found)";
+					lblFilename.Text = HttpUtility.HtmlEncode(Filename) + " (file not found)";
 				}
 			}
 			catch(Exception exc)
