@@ -109,7 +109,7 @@ namespace Eltador
 				strEmsPath = GetPlaylistFilePath(Request.QueryString["File"]);
 				if(!System.IO.File.Exists(strEmsPath))
 				{
-					throw new Exception("File <b>"+Request.QueryString["File"]+"</b> not found"); 
+					throw new Exception("File <b>"+HttpUtility.HtmlEncode(Request.QueryString["File"])+"</b> not found"); 
 				}
 
 				// Retrieve filesize and last modification date.
@@ -135,7 +135,7 @@ namespace Eltador
 				// Add EMSFile
 				TreeNode nodeEmsFile = new TreeNode();
 				nodeEmsFile.Value = "EMSFile";
-				nodeEmsFile.Text = string.Format("<b>File</b> - {0}", Request.QueryString["File"]);
+				nodeEmsFile.Text = string.Format("<b>File</b> - {0}", HttpUtility.HtmlEncode(Request.QueryString["File"]));
 				treePlaylist.Nodes.Add(nodeEmsFile);
 
 				// Add EScreen
@@ -286,7 +286,7 @@ namespace Eltador
 				string strEmsPath = GetPlaylistFilePath(Request.QueryString["File"]);
 				if(!System.IO.File.Exists(strEmsPath))
 				{
-					throw new Exception("File <b>"+Request.QueryString["File"]+"</b> not found"); 
+					throw new Exception("File <b>"+HttpUtility.HtmlEncode(Request.QueryString["File"])+"</b> not found"); 
 				}
 
 				// Open the file
@@ -308,7 +308,7 @@ namespace Eltador
 						btnNewPlayitem.Visible = false;
 						
 						DataRow rowEmsFile = dsEms.Tables["EMSFile"].Rows[0];
-						lblFile.Text = Request.QueryString["File"];
+						lblFile.Text = HttpUtility.HtmlEncode(Request.QueryString["File"]);
 						txtAuthor.Text = Convert.ToString(rowEmsFile["Author"]);
 						lblDateCreated.Text = Convert.ToString(rowEmsFile["DateCreated"]);
 						txtComments.Text = Convert.ToString(rowEmsFile["Comments"]);
@@ -409,7 +409,7 @@ namespace Eltador
 				string strEmsPath = GetPlaylistFilePath(Request.QueryString["File"]);
 				if(!System.IO.File.Exists(strEmsPath))
 				{
-					throw new Exception("File <b>"+Request.QueryString["File"]+"</b> not found"); 
+					throw new Exception("File <b>"+HttpUtility.HtmlEncode(Request.QueryString["File"])+"</b> not found"); 
 				}
 
 				// Open the file
@@ -423,7 +423,7 @@ namespace Eltador
 				{
 					case 0:
 						DataRow rowEmsFile = dsEms.Tables["EMSFile"].Rows[0];
-						rowEmsFile["FileName"] = lblFile.Text;					
+						rowEmsFile["FileName"] = HttpUtility.HtmlDecode(lblFile.Text);					
 						rowEmsFile["Author"] = txtAuthor.Text;					
 						rowEmsFile["Comments"] = txtComments.Text;					
 						rowEmsFile["ContentType"] = txtContent.Text;					
@@ -500,7 +500,7 @@ namespace Eltador
 				string strEmsPath = GetPlaylistFilePath(Request.QueryString["File"]);
 				if(!System.IO.File.Exists(strEmsPath))
 				{
-					throw new Exception("File <b>"+Request.QueryString["File"]+"</b> not found"); 
+					throw new Exception("File <b>"+HttpUtility.HtmlEncode(Request.QueryString["File"])+"</b> not found"); 
 				}
 
 				// Open the file
@@ -568,7 +568,7 @@ namespace Eltador
 				string strEmsPath = GetPlaylistFilePath(Request.QueryString["File"]);
 				if(!System.IO.File.Exists(strEmsPath))
 				{
-					throw new Exception("File <b>"+Request.QueryString["File"]+"</b> not found"); 
+					throw new Exception("File <b>"+HttpUtility.HtmlEncode(Request.QueryString["File"])+"</b> not found"); 
 				}
 
 				// Open the file
@@ -638,7 +638,7 @@ namespace Eltador
 				string strEmsPath = GetPlaylistFilePath(Request.QueryString["File"]);
 				if(!System.IO.File.Exists(strEmsPath))
 				{
-					throw new Exception("File <b>"+Request.QueryString["File"]+"</b> not found"); 
+					throw new Exception("File <b>"+HttpUtility.HtmlEncode(Request.QueryString["File"])+"</b> not found"); 
 				}
 
 				// Open the file
