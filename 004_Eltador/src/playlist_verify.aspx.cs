@@ -71,7 +71,7 @@ namespace Eltador
 				string strEmsPath = GetPlaylistFilePath(strEmsFilename);
 				if(!System.IO.File.Exists(strEmsPath))
 				{
-					lblError.Text = "File <b>"+strEmsFilename+"</b> not found"; 
+					lblError.Text = "File <b>"+HttpUtility.HtmlEncode(strEmsFilename)+"</b> not found"; 
 					return;
 				}
 
@@ -161,7 +161,7 @@ namespace Eltador
 				}
 				else
 				{
-					return string.Format("<FONT color=\"#FF0000\">Missing</FONT> - <A HREF='file_upload.aspx?Type=Media&File={0}&Ref=playlist_verify.aspx?File={1}'>Upload Now</A>", strFilename, Request.QueryString["File"]);
+					return string.Format("<FONT color=\"#FF0000\">Missing</FONT> - <A HREF='file_upload.aspx?Type=Media&File={0}&Ref=playlist_verify.aspx?File={1}'>Upload Now</A>", strFilename, HttpUtility.UrlEncode(Request.QueryString["File"]).Replace("'", "%27"));
 				}
 			}
 			catch
