@@ -227,7 +227,7 @@ namespace Eltador {
                 string playlist = (string)Playlist;
                 int key = (int)PlayEventID;
                 return string.Format("<A href='schedule_event.aspx?PlayEventID={0:d}&TouchTimeout={2}'>{1}</A>",
-                      key, playlist, tt);
+                      key, System.Web.HttpUtility.HtmlEncode(playlist), tt);
             } catch {
                 return "#";
             }
