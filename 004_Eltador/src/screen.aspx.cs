@@ -237,8 +237,8 @@ namespace Eltador
 				tblScrDescriptor.Columns.Add("Top",					Type.GetType("System.Int32"));
 				tblScrDescriptor.Columns.Add("Width",				Type.GetType("System.Int32"));
 				tblScrDescriptor.Columns.Add("Height",				Type.GetType("System.Int32"));
-				// The colours are stored as Int32 here but read back with Convert.ToByte, so a
-				// value above 255 saves and then fails the next read.
+				// The colours are stored as Int32 here but read back with Convert.ToByte, so the
+				// form values are converted to bytes before they are saved.
 				tblScrDescriptor.Columns.Add("BackColorR",			Type.GetType("System.Int32"));
 				tblScrDescriptor.Columns.Add("BackColorG",			Type.GetType("System.Int32"));
 				tblScrDescriptor.Columns.Add("BackColorB",			Type.GetType("System.Int32"));
@@ -262,14 +262,14 @@ namespace Eltador
 				myNewRow["Top"]									= Convert.ToInt32(txtTop.Text);
 				myNewRow["Width"]								= Convert.ToInt32(txtWidth.Text);
 				myNewRow["Height"]								= Convert.ToInt32(txtHeight.Text);
-				myNewRow["BackColorR"]							= Convert.ToInt32(txtBackColorR.Text);
-				myNewRow["BackColorG"]							= Convert.ToInt32(txtBackColorG.Text);
-				myNewRow["BackColorB"]							= Convert.ToInt32(txtBackColorB.Text);
+				myNewRow["BackColorR"]							= Convert.ToByte(txtBackColorR.Text);
+				myNewRow["BackColorG"]							= Convert.ToByte(txtBackColorG.Text);
+				myNewRow["BackColorB"]							= Convert.ToByte(txtBackColorB.Text);
 				myNewRow["TcpHostname"]							= Convert.ToString(txtHostname.Text);
 				// The string is converted by the Int32 column, so non-numeric port text fails here
 				// too.
 				myNewRow["TcpPortNo"]							= Convert.ToString(txtPortNo.Text);
-				myNewRow["ComPort"]								= Convert.ToInt32(txtComPort.Text);
+				myNewRow["ComPort"]								= Convert.ToByte(txtComPort.Text);
 				myNewRow["RestartOnPublish"]					= chkRestartOnPublish.Checked;
 				myNewRow["LiveCaptureTimerDelay"]				= Convert.ToInt32(txtLiveCaptureTimerDelay.Text);
 				myNewRow["QuitIfPortTaken"]						= chkQuitIfPortTaken.Checked;

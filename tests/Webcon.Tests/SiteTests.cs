@@ -86,6 +86,11 @@ namespace Webcon.Tests
 			Assert.Equal("Screen descriptor saved successfully.", web.Error);
 			Assert.Contains("<Width>800</Width>", File.ReadAllText(host.PathOf("Player/ems_screen.xml")));
 			Assert.Equal("TO:EMSSCREEN;SCRNAME:SCREEN1;CMD:REFRESH_SCREEN<EMS_EOT>", host.NextMessage());
+
+			// A colour the descriptor's reader cannot take back is refused, and the file stays readable.
+			web.Post(Set("txtBackColorR", "300"), "btnUpdate");
+			Assert.NotEqual("Screen descriptor saved successfully.", web.Error);
+			Assert.DoesNotContain("<BackColorR>300</BackColorR>", File.ReadAllText(host.PathOf("Player/ems_screen.xml")));
 		}
 
 		// ---- profile
