@@ -89,7 +89,14 @@ namespace ZipRunner
             // while it runs.
             result.Exited += (s, e) =>
             {
-                Directory.Delete(workingPath, true);
+                try
+                {
+                    Directory.Delete(workingPath, true);
+                }
+                catch (IOException ex)
+                {
+                    Logger.WriteLog("RunZip", ex);
+                }
             };
             return result;
         }
@@ -123,7 +130,14 @@ namespace ZipRunner
             result.EnableRaisingEvents = true;
             result.Exited += (s, e) =>
             {
-                Directory.Delete(workingPath, true);
+                try
+                {
+                    Directory.Delete(workingPath, true);
+                }
+                catch (IOException ex)
+                {
+                    Logger.WriteLog("ConfigureZip", ex);
+                }
                 // The callback runs after the work folder is removed, on the thread that raises
                 // Exited.
                 if (completed != null) completed(zipFile);
