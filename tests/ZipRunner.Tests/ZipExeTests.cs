@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -60,6 +61,21 @@ namespace ZipRunner.Tests
             zip.DeleteFile("a.txt");
             Assert.False(zip.ReadFile("a.txt", s => true));
             Assert.Equal("in a folder", Read(zip, "c.txt"));
+        }
+
+        [Fact]
+        public async Task ExtractAllFlattensTheFilesAndSkipsFolderEntries()
+        {
+            string path = Path.Combine(dir, "b.epc");
+            using (ZipArchive archive = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("sub/");
+                using (StreamWriter w = new StreamWriter(archive.CreateEntry("sub/c.txt").Open()))
+                    w.Write("in a folder");
+            }
+            string target = Directory.CreateDirectory(Path.Combine(dir, "out")).FullName;
+            await new ZipExe(path).ExtractAll(target);
+            Assert.Equal(new[] { Path.Combine(target, "c.txt") }, Directory.GetFiles(target));
         }
     }
 }

@@ -230,6 +230,8 @@ namespace ZipRunner
 				{
 					foreach (var entry in archive.Entries)
 					{
+						if (string.IsNullOrEmpty(entry.Name))
+							continue;
 						using (Stream sourceStream = entry.Open())
 						{
 							// Only the entry name is used, so folder structure inside the archive
