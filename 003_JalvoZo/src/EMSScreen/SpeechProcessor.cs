@@ -429,23 +429,23 @@ namespace EMSScreen
                     Logger.WriteLog("SPEECH", "Alt {0} {1}", alt.Text, alt.Confidence);
                 }
 
-                var sorry = Speech.Commands.FirstOrDefault(x => x.Command == "SORRY");
+                var command = Speech.Commands.FirstOrDefault(x => x.Command == "SORRY");
 
                 // Results with no "Command" key fall back to an empty value, which leads to the
                 // sorry reply.
                 var recog = e.Result.Semantics.ContainsKey("Command") ? e.Result.Semantics["Command"] : new SemanticValue("");
                 var commandName = recog.Value as string;
                 if (!string.IsNullOrEmpty(commandName))
-                    sorry = Speech.Commands.FirstOrDefault(x => x.Command == commandName && e.Result.Confidence >= x.RequiredConfidence) ?? sorry;
+                    command = Speech.Commands.FirstOrDefault(x => x.Command == commandName && e.Result.Confidence >= x.RequiredConfidence) ?? command;
 
-                if (sorry != null)
+                if (command != null)
                 {
                     // The reply is spoken before the action runs, so QUIT speaks its reply before
                     // the service closes.
-                    response = PlaySpeechResponse(sorry, recog.ContainsKey("quote") ? recog["quote"].Value as string : null);
+                    response = PlaySpeechResponse(command, recog.ContainsKey("quote") ? recog["quote"].Value as string : null);
 
 
-                    switch (sorry.Command)
+                    switch (command.Command)
                     {
                         #region QUIT
                         case "QUIT":
