@@ -486,10 +486,10 @@ namespace EMSScreen
                 EMSService emsService = EMSService.EmsServiceObj;
                 if (emsService.InvokeRequired)
                 {
-                    Func<Task> flr = new Func<Task>(async () => {
+                    Func<Task> flr = async () => {
                         await emsService.DestroyScreen();
                         Taskbar.Show();
-                    });
+                    };
                     await (Task)emsService.Invoke(flr);
                 }
                 else
