@@ -325,14 +325,7 @@ namespace EMSScreen
             {
                 Picture.Visible = true;
                 if (CancellationToken != null && CancellationToken.IsCancellationRequested && Picture.Tag is string refreshSource)
-                {
-                    CancellationToken = new System.Threading.CancellationTokenSource();
-                    var refreshToken = CancellationToken.Token;
-                    _ = Task.Run(async () =>
-                    {
-                        await RefreshStream(RefreshRate, refreshSource, refreshToken);
-                    }, refreshToken);
-                }
+                    StartRefresh(refreshSource);
             }
 
             if (WebBrowser != null)
@@ -1166,11 +1159,7 @@ namespace EMSScreen
                             ShowImage(img);
                         }
 
-                        CancellationToken = new System.Threading.CancellationTokenSource();
-                        Task.Run(async () =>
-                        {
-                            await RefreshStream(refreshRate, sourceFile, CancellationToken.Token);
-                        }, CancellationToken.Token);
+                        StartRefresh(sourceFile);
                         IsReady = true;
                         break;
 
@@ -1941,6 +1930,20 @@ namespace EMSScreen
                 Logger.WriteLog("RefreshScript", e);
             }
             return false;
+        }
+
+        /// <summary>
+        /// Starts the loop that redraws the picture from fileName every RefreshRate ms, until
+        /// CancellationToken is cancelled (Stop, Destroy).
+        /// </summary>
+        private void StartRefresh(string fileName)
+        {
+            CancellationToken = new System.Threading.CancellationTokenSource();
+            var token = CancellationToken.Token;
+            Task.Run(async () =>
+            {
+                await RefreshStream(RefreshRate, fileName, token);
+            }, token);
         }
 
         private async Task RefreshStream(int refreshRate, string fileName, System.Threading.CancellationToken token)
