@@ -439,18 +439,20 @@ namespace EMSScreen
     /// The key is a zero-based line index into the file. An out-of-range or blank line loads
     /// nothing, but a pending purge is still attempted.
     /// </summary>
+    /// <summary>
+    /// Asks for a web console user's password unless one was given since the last Delete key.
+    /// </summary>
+    private bool Authenticate()
+    {
+      if (!authenticated && new PasswordForm().ShowDialog() == DialogResult.OK)
+        authenticated = true;
+      return authenticated;
+    }
+
     public async void LoadKey(int key, string file, bool skipAuth)
     {
-      if (!authenticated && !skipAuth)
-      {
-        PasswordForm frmPass = new PasswordForm();
-        if (frmPass.ShowDialog() == DialogResult.OK )
-        {
-          authenticated = true;
-        }
-        else
-          return;
-      }
+      if (!skipAuth && !Authenticate())
+        return;
      
       // Checked after the password prompt, so a busy screen can still ask for the password and
       // then do nothing.
@@ -527,14 +529,8 @@ namespace EMSScreen
         var file = HotKeyData.Files?.FirstOrDefault(x => x.HotKey == (int)e.KeyCode && !string.IsNullOrEmpty(x.File));
         if (file != null)
         {
-          if (!authenticated)
-          {
-            PasswordForm frmPass = new PasswordForm();
-            if (frmPass.ShowDialog() == DialogResult.OK)
-              authenticated = true;
-            else
-              return;
-          }
+          if (!Authenticate())
+            return;
           if (loading || CheckFrames.Count > 0)
             return;
 
