@@ -22,6 +22,7 @@ namespace Player.Tests
                 root.WriteFile("Media/pic.png", new byte[] { 137, 80, 78, 71 });
                 root.WriteFile("Playlist/list.ems", "<EMSScreenFile/>");
                 root.WriteFile("Plugin/page.html", "<html>plugin</html>");
+                root.WriteFile("Media/big.bin", new byte[32 << 20]);
                 root.Start();
                 using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
                 {
@@ -32,6 +33,15 @@ namespace Player.Tests
                     HttpResponseMessage html = await http.GetAsync("http://localhost:8027/page.html");
                     Assert.Equal("text/html", html.Content.Headers.ContentType.MediaType);
                     Assert.Equal("<html>plugin</html>", await html.Content.ReadAsStringAsync());
+
+                    // A file that one request is still sending is served to a second request as well.
+                    using (var slow = new TcpClient("127.0.0.1", 8027))
+                    {
+                        byte[] req = Encoding.ASCII.GetBytes("GET /big.bin HTTP/1.1\r\nHost: localhost:8027\r\n\r\n");
+                        slow.GetStream().Write(req, 0, req.Length);
+                        slow.GetStream().ReadByte();    // sending has begun; it stalls until this client reads on
+                        Assert.Equal(32 << 20, (await http.GetByteArrayAsync("http://localhost:8027/big.bin")).Length);
+                    }
                 }
             }
         }

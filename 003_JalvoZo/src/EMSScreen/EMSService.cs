@@ -535,7 +535,7 @@ namespace EMSScreen
                                 var ctx = c as HttpListenerContext;
                                 try
                                 {
-                                    using (FileStream fs = new FileStream(GetMedia(ctx.Request.RawUrl), FileMode.Open))
+                                    using (FileStream fs = new FileStream(GetMedia(ctx.Request.RawUrl), FileMode.Open, FileAccess.Read))
                                     {
                                         var ext = Path.GetExtension(ctx.Request.RawUrl).ToLower();
                                         if (ext == ".html")
