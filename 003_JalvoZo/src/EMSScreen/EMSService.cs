@@ -362,7 +362,7 @@ namespace EMSScreen
                     var cefSettings = new CefSharp.WinForms.CefSettings();
                     cefSettings.LogSeverity = CefSharp.LogSeverity.Verbose;
                     cefSettings.CachePath = Path.GetFullPath("cache");
-                    cefSettings.IgnoreCertificateErrors = true;
+                    cefSettings.IgnoreCertificateErrors = false;
                     CefSharp.Cef.Initialize(cefSettings);
                 }
                 catch (Exception ex)
