@@ -111,6 +111,7 @@ namespace EMSScreen
         private string httpPrefix = "http://localhost:8027/";
 
         private int backOff = 1;
+        private HubConnection hubConnection;    // the current hub connection; a new one replaces it
 
         private static SpeechData Speech = LoadSpeechData(EMSConsts.GetPlaylistPath());
         private List<string> WaveFiles = new List<string>();
@@ -1262,10 +1263,14 @@ namespace EMSScreen
             var connection = new HubConnectionBuilder()
                 .WithUrl(MyScrDesc.CommandServer + "signagehub")
                 .Build();
+            var previous = hubConnection;
+            hubConnection = connection;
+            if (previous != null) await previous.DisposeAsync();
 
-            // if disconnected, try to reconnect
+            // if disconnected, try to reconnect (a replaced connection leaves that to its successor)
             connection.Closed += async ex =>
             {
+                if (connection != hubConnection) return;
                 Logger.WriteLog("HUB", ex);
                 await connection.DisposeAsync();
                 await Task.Delay(backOff * 1000);
