@@ -47,6 +47,14 @@ namespace CommandServer.Tests
             var list = await FileOperations.GetList(media);
             Assert.Equal(new[] { Path.Combine(media, "clip.txt"), Path.Combine(media, "copy.txt") }, list.Select(x => x.FullPath).OrderBy(x => x));
 
+            // changedOnly compares against the local copy: one of the same length written later stays.
+            var down = Path.Combine(local, "down");
+            await FileOperations.DownloadDirectory(media, down, true);
+            Assert.Equal("line 1\nline 2", File.ReadAllText(Path.Combine(down, "copy.txt")));
+            File.WriteAllText(Path.Combine(down, "copy.txt"), "LINE 1\nLINE 2");
+            await FileOperations.DownloadDirectory(media, down, true);
+            Assert.Equal("LINE 1\nLINE 2", File.ReadAllText(Path.Combine(down, "copy.txt")));
+
             await FileOperations.DeleteFile(Path.Combine(media, "clip.txt"));
             Assert.False(await FileOperations.FileExists(Path.Combine(media, "clip.txt")));
             Assert.True(File.Exists(server.DataFile("work", "DISPLAY_GROUP_1", "Media", "copy.txt")));

@@ -473,21 +473,21 @@ namespace EmsCommandCenter.EMS.Operations
                     }
                     else if (file.Type == FileDirType.File)
                     {
-                        if (!changedOnly || CheckChanged(file)) await Download(file.FullPath, Path.Combine(destination, Path.GetFileName(file.FullPath)));
+                        if (!changedOnly || CheckChanged(file, Path.Combine(destination, Path.GetFileName(file.FullPath)))) await Download(file.FullPath, Path.Combine(destination, Path.GetFileName(file.FullPath)));
                     }
                 }
             }
         }
 
         /// <summary>
-        /// Returns true when the local copy is missing or differs: a newer remote write time or a
-        /// different length. A directory is always treated as changed.
+        /// Returns true when the local copy (localPath) is missing or differs: a newer remote write
+        /// time or a different length. A directory is always treated as changed.
         /// </summary>
-        private static bool CheckChanged(FileDirObject fdo)
+        private static bool CheckChanged(FileDirObject fdo, string localPath)
         {
-            if (fdo.Type == FileDirType.Directory || Directory.Exists(fdo.FullPath)) return true;
-            if (fdo.Type == FileDirType.File && !File.Exists(fdo.FullPath)) return true;
-            var fInfo = new FileInfo(fdo.FullPath);
+            if (fdo.Type == FileDirType.Directory || Directory.Exists(localPath)) return true;
+            if (fdo.Type == FileDirType.File && !File.Exists(localPath)) return true;
+            var fInfo = new FileInfo(localPath);
             if (fdo.FileInfo.LastWriteTime > fInfo.LastWriteTime || fdo.FileInfo.Length != fInfo.Length) return true;
             return false;
         }
