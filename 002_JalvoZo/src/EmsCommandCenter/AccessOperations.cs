@@ -417,7 +417,7 @@ VALUES ('SUPER USER', @EmsAccess, @FbsAccess, @CfsAccess, @DtdAccess, @FasAccess
 			public virtual string SELECT_IDENTITY => "SELECT IDENT_CURRENT('" + GROUP_TABLE_NAME + "')";
 
 			public virtual string ADD_ACCESS_GROUP => 
-				"INSERT INTO " + GROUP_TABLE_NAME + " ([AccessGroupName], [EmsAccess], [FbsAccess], [CfsAccess], [CmsAccess], [DtdAccess], [FasAccess], [KpjAccess],[ExtendedQueueEnabled],[MappedRole]) VALUES (@AccessGroupName, @EmsAccess, @FbsAccess, @CfsAccess, @CmsAccess, @DtdAccess, @FasAccess, @KpjAccess,@ExtendedQueueEnabled,@MappedRole); " + "SELECT IDENT_CURRENT('" + GROUP_TABLE_NAME + "');";
+				"INSERT INTO " + GROUP_TABLE_NAME + " ([AccessGroupName], [EmsAccess], [FbsAccess], [CfsAccess], [CmsAccess], [DtdAccess], [FasAccess], [KpjAccess],[ExtendedQueueEnabled],[MappedRole]) VALUES (@AccessGroupName, @EmsAccess, @FbsAccess, @CfsAccess, @CmsAccess, @DtdAccess, @FasAccess, @KpjAccess,@ExtendedQueueEnabled,@MappedRole); " + "SELECT SCOPE_IDENTITY();";
 
 			public virtual string UPDATE_ACCESS_GROUP =>
 				"UPDATE " + GROUP_TABLE_NAME + " SET [AccessGroupName] = @AccessGroupName, [MappedRole] = @MappedRole WHERE AccessGroupID = @AccessGroupID; DELETE " + POWER_TABLE_NAME + " WHERE AccessGroupID = @AccessGroupID;";

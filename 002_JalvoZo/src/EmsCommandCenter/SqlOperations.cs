@@ -373,6 +373,7 @@ namespace EmsCommandCenter
                 string connectionString = EmsAppData.GetDbConnString();
                 using (var conn = new SqlConnection(connectionString))
                 {
+                    conn.Open();    // one session for the update and the GETID query after it
                     SqlDataAdapter sa = new SqlDataAdapter(sql, conn);
                     sa.SelectCommand.Parameters.AddRange(sqlParameters);
                     using (var cb = new SqlCommandBuilder(sa))

@@ -62,9 +62,9 @@ namespace EmsCommandCenter.FBS
             {
                 get
                 {
-                    // IDENT_CURRENT gives the table's last identity value across all sessions, so
-                    // a concurrent insert into the same table could be read instead of this one.
-                    return "select IDENT_CURRENT('" + TABLE_NAME + "')";
+                    // @@IDENTITY is this session's last identity value: SqlOperations.Update runs it
+                    // on the connection that made the insert, so another session's insert is not read.
+                    return "select @@IDENTITY";
                 }
             }
 
