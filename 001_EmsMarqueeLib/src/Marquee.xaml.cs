@@ -479,11 +479,12 @@ namespace EmsMarqueeLib
 
         /// <summary>
         /// networkReload is true when the settings come from the NetworkPath file itself; this
-        /// stops ReloadConfig from being called again and looping.
+        /// stops ReloadConfig from being called again and looping. That file keeps the current NetPath
+        /// unless it names one itself, so the watcher stays on it.
         /// </summary>
         public void LoadConfiguration(System.Configuration.Configuration cfg, string mediaRootFolder, bool networkReload)
         {            
-            this.NetPath = ReadStr(cfg, "NetworkPath", "");
+            this.NetPath = ReadStr(cfg, "NetworkPath", networkReload ? this.NetPath : "");
             if (networkReload == false && !string.IsNullOrEmpty(this.NetPath))
             {
                 ReloadConfig(this.NetPath);
