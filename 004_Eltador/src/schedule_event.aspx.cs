@@ -194,6 +194,22 @@ namespace Eltador {
                     using (OleDbConnection conn = new OleDbConnection(Global.DB_CONN_STRING)) {
                         OleDbCommand cmd = new OleDbCommand();
                         cmd.Connection = conn;
+                        string strCheckCol = "select * from PlayEvent";
+
+                        OleDbDataAdapter adapter = new OleDbDataAdapter(strCheckCol, conn);
+                        DataTable table = new DataTable();
+                        adapter.FillSchema(table, SchemaType.Mapped);
+                        bool hasTouchTimeout = table.Columns.Contains("TouchTimeout");
+
+                        if (!hasTouchTimeout) {
+                            OleDbCommand alterCmd = new OleDbCommand("ALTER TABLE PlayEvent ADD COLUMN TouchTimeout INT", conn);
+                            conn.Open();
+                            alterCmd.ExecuteNonQuery();
+                            alterCmd.CommandText = "UPDATE PlayEvent SET TouchTimeout = 0";
+                            alterCmd.ExecuteNonQuery();
+                            conn.Close();
+                        }
+
                         if (nPlayEventID != 0) {
                             cmd.CommandText =
                                 "UPDATE PlayEvent " +
@@ -208,24 +224,6 @@ namespace Eltador {
                             // they appear in the SQL statement.
                             strSuccess = "Play Event saved";
                         } else {
-
-                            string strCheckCol = "select * from PlayEvent";
-
-                            OleDbDataAdapter adapter = new OleDbDataAdapter(strCheckCol, conn);
-                            DataTable table = new DataTable();
-                            adapter.FillSchema(table, SchemaType.Mapped);
-                            bool hasTouchTimeout = table.Columns.Contains("TouchTimeout");
-
-                            if (!hasTouchTimeout) {
-                                OleDbCommand alterCmd = new OleDbCommand("ALTER TABLE PlayEvent ADD COLUMN TouchTimeout INT", conn);
-                                conn.Open();
-                                alterCmd.ExecuteNonQuery();
-                                alterCmd.CommandText = "UPDATE PlayEvent SET TouchTimeout = 0";
-                                alterCmd.ExecuteNonQuery();
-                                conn.Close();
-                            }
-
-
                             cmd.CommandText = "INSERT INTO PlayEvent( " +
                                 "Playlist, Enabled, Priority, Description, " +
                                 "StartDate, StopDate, " +
