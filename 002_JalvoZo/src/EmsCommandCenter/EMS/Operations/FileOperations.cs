@@ -473,7 +473,8 @@ namespace EmsCommandCenter.EMS.Operations
                     }
                     else if (file.Type == FileDirType.File)
                     {
-                        if (!changedOnly || CheckChanged(file, Path.Combine(destination, Path.GetFileName(file.FullPath)))) await Download(file.FullPath, Path.Combine(destination, Path.GetFileName(file.FullPath)));
+                        var target = Path.Combine(destination, Path.GetFileName(file.FullPath));
+                        if (!changedOnly || CheckChanged(file, target)) await Download(file.FullPath, target);
                     }
                 }
             }
